@@ -1,0 +1,21 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static EarPhone.CoreMethods;
+namespace EarPhone
+{
+    public partial class UserAgreementPage : ContentPage
+    {
+        public UserAgreementPage()
+        {
+            InitializeComponent();
+            BindingContext = this;
+        }
+
+        private void OnClickBack(object sender, EventArgs e)
+        {
+            // Assumes the page was pushed with PushModalAsync; the pop task is not awaited.
+            Navigation.PopModalAsync();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ZalleNor.Permissions
+{
+    /// <summary>
+    /// The permissions requested across platforms.
+    /// </summary>
+    public enum CrossPermission
+    {
+        Recording,                     
+        Location                       
+    }
+}
