@@ -4,11 +4,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Java.Lang;
 using Xamarin.Essentials;
-using Java.Util.Concurrent.Atomic;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
-using Android.Telephony;
 
 namespace EarPhone
 {

@@ -4,7 +4,6 @@ using Acr.UserDialogs;
 
 using ZalleNor.Permissions;
 using EarPhone.Bluetooth;
-using EarPhone.BluetoothDevice;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

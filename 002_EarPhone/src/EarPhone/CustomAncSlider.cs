@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Android.Support.V4.App;
 using Xamarin.Forms;
 
 namespace EarPhone

@@ -205,7 +205,7 @@ namespace EarPhone
 		{
 		    // On this product the environment mode is first written as AncMax before the reset
 		    // command is sent.
-		    if(App.device.curProduct == MyDevice.Product.Creation)
+		    if(App.device.curProduct == Product.AW83)
             {
 				App.device.CurEnvMode = EnvMode.AncMax;
 				await App.deviceController.WriteStatus();
@@ -337,7 +337,7 @@ namespace EarPhone
 		public void GetRealEqIndex()
 		{
 			// Unless the custom mode is current, the device is switched to mode 0 before matching.
-			if (device.CurEqIndex != (int)EqModeIndexUI.CunstomizeEQ)
+			if (device.CurEqIndex != MyDevice.FIRST_CUSTOM_EQ_MODE_INDEX)
 			{
 				byte[] data = CommandSerializer.SelectMode(0);
 				SendData(data);

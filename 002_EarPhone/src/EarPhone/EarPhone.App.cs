@@ -8,7 +8,6 @@ using Acr.UserDialogs;
 using Android.App;
 using Android.Bluetooth;
 using Android.Content;
-using Android.Media.Effect;
 using Android.OS;
 using Android.Runtime;
 using Java.Util;
@@ -16,7 +15,6 @@ using Android.Widget;
 using EarPhone.Bluetooth;
 using Net.Galvonix.UI;
 using Xamarin.Forms;
-using CalendarView = Android.Widget.CalendarView;
 
 namespace EarPhone
 {

@@ -1,7 +1,6 @@
 using System;
 using CarouselView.FormsPlugin.Abstractions;
 using Net.Galvonix.UI;
-using const_lib;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

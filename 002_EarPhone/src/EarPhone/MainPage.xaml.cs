@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Acr.UserDialogs;
 using CarouselView.FormsPlugin.Abstractions;
-using EarPhone.Services;
 using Net.Galvonix.AudioVisualizer;
 using Net.Galvonix.UI;
 using SkiaSharp;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SkiaSharp;
 using Xamarin.Forms;
 using SkiaSharp.Views.Forms;
-using TouchTracking;
 using Net.Galvonix.UI;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
@@ -210,7 +209,7 @@ namespace EarPhone
             var curNodeMode = App.device.EqModeList[i];
             context.ModeTitle = App.device.EqModeList[i].Name;
 
-            if (curNodeMode.Type != EqType.Original)
+            if (curNodeMode.Type != EqType.System)
             {
                 context.IsShowSystemMode = false;
                 context.IsShowCustomizeMode = true;

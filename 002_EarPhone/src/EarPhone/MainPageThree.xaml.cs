@@ -1,13 +1,11 @@
 using Acr.UserDialogs;
 using System;
-using Net.Galvonix.Bluetooth;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Net.Galvonix.UI;
-using EarPhone.ViewModel;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 

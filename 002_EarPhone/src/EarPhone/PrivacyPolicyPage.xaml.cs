@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static EarPhone.CoreMethods;
 namespace EarPhone
 {
     public partial class PrivacyPolicyPage : ContentPage

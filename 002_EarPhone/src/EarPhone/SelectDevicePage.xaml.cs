@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using EarPhone.Bluetooth;
-using EarPhone.BluetoothDevice;
 using ZalleNor.Permissions;
 using Acr.UserDialogs;
 

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 using ZalleNor.Permissions;
 using EarPhone.Bluetooth;
-using EarPhone.BluetoothDevice;
 
 namespace EarPhone
 {

@@ -7,6 +7,11 @@ namespace EarPhone
     {
         public event TouchActionEventHandler TouchAction;
 
+        /// <summary>
+        /// Keeps delivering a touch's later events to this element once it has begun here.
+        /// </summary>
+        public bool Capture { set; get; }
+
         // Invoked when the effect has to communicate back to the RoutingEffect
         public void OnTouchAction(Element element, TouchActionEventArgs args)
         {

@@ -301,7 +301,7 @@ namespace EarPhone
                     ReceiveTransferCompleteInd();
                     break;
 
-                case OpCodes.UPDATE_COMMIT_RES:
+                case OpCodes.UPDATE_COMMIT_REQ:
                     Console.WriteLine("received UPDATE_COMMIT_RES");
                     ReceiveCommitReq();
                     break;
@@ -658,7 +658,7 @@ namespace EarPhone
         {
             // The sync request is sent with a fixed payload. The device answers with a sync
             // confirmation whose first data byte is the resume point.
-            byte[] payload = new byte[] { OpCodes.UPDATE_SYNC_REQ, 0x00, 0x04, 0x9C, 0x5E, 0xA0, 0x7A };
+            byte[] payload = new byte[] { (byte)OpCodes.UPDATE_SYNC_REQ, 0x00, 0x04, 0x9C, 0x5E, 0xA0, 0x7A };
             mGaiaLink.SendCommand(Gaia.VENDOR_CSR, Gaia.COMMAND_VM_UPGRADE_CONTROL, payload);
             Console.WriteLine("send UPDATE_SYNC_REQ: " + Utils.GetStringFromBytes(payload));
         }

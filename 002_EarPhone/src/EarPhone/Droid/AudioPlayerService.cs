@@ -1,10 +1,11 @@
 using Android.Content;
 using Android.Content.Res;
 using Android.Media;
-using EarPhone.App;
 using System;
 using Xamarin.Forms;
 using static Android.Media.AudioManager;
+
+[assembly: Dependency(typeof(EarPhone.Droid.AudioPlayerService))]
 
 namespace EarPhone.Droid
 {

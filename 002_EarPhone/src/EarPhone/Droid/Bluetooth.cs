@@ -4,16 +4,15 @@ using System.IO;
 using System.Threading;
 using Android.Bluetooth;
 using Android.Content;
-using Android.Preferences;
 using Android.Runtime;
 using EarPhone.Bluetooth;
 using Java.Util;
 using Debug = System.Diagnostics.Debug;
-using Log = global::Android.Util.Log;
 using Xamarin.Forms;
 using Net.Galvonix.Utility;
-using Net.Galvonix.AW83.Response;
 using Android.Media;
+
+[assembly: Dependency(typeof(EarPhone.Droid.Bluetooth))]
 
 namespace EarPhone.Droid
 {

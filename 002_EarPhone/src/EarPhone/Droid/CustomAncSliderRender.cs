@@ -1,4 +1,4 @@
-using EarPhone.App.Control;
+using EarPhone;
 using EarPhone.Droid;
 using System;
 using Xamarin.Forms;

@@ -1,11 +1,10 @@
-using EarPhone.App.Control;
+using EarPhone;
 using EarPhone.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Widget;
 using Android.Runtime;
 using Android.Graphics;
-using EarPhone.App;
 
 [assembly: ExportRenderer(typeof(CustomEnvirSlider), typeof(CustomEnvirSliderRender))]
 namespace EarPhone.Droid

@@ -14,17 +14,13 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using ZalleNor.Permissions;
-using ZalleNor.Utilities;
-using Net.Galvonix.Xam.Forms.Controls;
 using Net.Galvonix.Xam.Plugin.AppVersion;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Net.Galvonix.UI;
 using Xamarin.Essentials;
-using Java.Nio.Channels;
 using EarPhone.Bluetooth;
 using EarPhone.Libs;
-using static Android.Bluetooth.BluetoothClass;
 
 namespace EarPhone.Droid
 {
@@ -60,7 +56,7 @@ namespace EarPhone.Droid
             ZalleNor.Permissions.PermissionManager.Init(this);
 
 
-            Bluetooth.Bluetooth.Init(this);
+            Bluetooth.Init(this);
             LoadApplication(new App());
 
             CarouselView.FormsPlugin.Android.CarouselViewRenderer.Init();

@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Widget;
 using Android.Views;
 using Android.Support.V4.Content;
-using Android.Support.V7.App;
 using Android.App;
 
 namespace ZalleNor.Permissions

@@ -2,7 +2,8 @@ using System;
 using System.Threading.Tasks;
 using Android.Content.Res;
 using Android.Media;
-using Android.Renderscripts;
+
+[assembly: Xamarin.Forms.Dependency(typeof(Net.Galvonix.AudioVisualizer.RecordAudioService))]
 
 namespace Net.Galvonix.AudioVisualizer
 {

@@ -4,6 +4,8 @@ using Android.Graphics.Drawables;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportEffect(typeof(Net.Galvonix.UI.BackgroundEffectNative), "BackgroundEffect")]
+
 namespace Net.Galvonix.UI
 {
     public class BackgroundEffectNative : PlatformEffect

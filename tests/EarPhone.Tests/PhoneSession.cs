@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace EarPhone.Tests
+{
+    /// <summary>
+    /// Runs the stand-in phone (stubs/Phone) as a user does: commands on its stdin, the screen read
+    /// from its stdout.
+    /// </summary>
+    sealed class PhoneSession : IDisposable
+    {
+        readonly Process process;
+        readonly List<string> lines = new List<string>();
+        int mark;
+        int marker;
+
+        public PhoneSession(string dataDir, params string[] args)
+        {
+            DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "earphone-test-" + Guid.NewGuid().ToString("N"));
+            var testDir = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+            var root = testDir;
+            while (!File.Exists(Path.Combine(root, "Directory.Build.props")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+            var configuration = Path.GetFileName(Path.GetDirectoryName(testDir));
+            var info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            info.ArgumentList.Add(Path.Combine(root, "stubs", "Phone", "bin", configuration, "net10.0", "Phone.dll"));
+            info.ArgumentList.Add("--data");
+            info.ArgumentList.Add(DataDir);
+            foreach (var arg in args)
+            {
+                info.ArgumentList.Add(arg);
+            }
+            process = new Process { StartInfo = info };
+            process.OutputDataReceived += (s, e) => Add(e.Data);
+            process.ErrorDataReceived += (s, e) => Add(e.Data);
+            process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+        }
+
+        public string DataDir { get; }
+
+        void Add(string line)
+        {
+            if (line == null)
+            {
+                return;
+            }
+            lock (lines)
+            {
+                lines.Add(line);
+                Monitor.PulseAll(lines);
+            }
+        }
+
+        public string Output
+        {
+            get
+            {
+                lock (lines)
+                {
+                    return string.Join("\n", lines);
+                }
+            }
+        }
+
+        public void Send(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            process.StandardInput.Flush();
+        }
+
+        /// <summary>Waits for a line containing text after the last one found, and returns it.</summary>
+        public string WaitFor(string text, int seconds = 30)
+        {
+            var deadline = DateTime.Now.AddSeconds(seconds);
+            lock (lines)
+            {
+                while (true)
+                {
+                    for (int i = mark; i < lines.Count; i++)
+                    {
+                        if (lines[i].Contains(text))
+                        {
+                            mark = i + 1;
+                            return lines[i];
+                        }
+                    }
+                    var left = deadline - DateTime.Now;
+                    if (left <= TimeSpan.Zero)
+                    {
+                        throw new TimeoutException("no line with \"" + text + "\" in:\n" + string.Join("\n", lines));
+                    }
+                    Monitor.Wait(lines, left);
+                }
+            }
+        }
+
+        /// <summary>The screen as the show command prints it now.</summary>
+        public string Show()
+        {
+            var end = "> wait " + (++marker);
+            Send("show");
+            Send("wait " + marker);
+            WaitFor("> show");
+            lock (lines)
+            {
+                int start = mark;
+                WaitFor(end);
+                return string.Join("\n", lines.Skip(start).Take(mark - 1 - start));
+            }
+        }
+
+        /// <summary>Waits until the screen shows text.</summary>
+        public string ShowUntil(string text, int seconds = 30)
+        {
+            var deadline = DateTime.Now.AddSeconds(seconds);
+            while (true)
+            {
+                var screen = Show();
+                if (screen.Contains(text))
+                {
+                    return screen;
+                }
+                if (DateTime.Now > deadline)
+                {
+                    throw new TimeoutException("the screen never showed \"" + text + "\":\n" + screen + "\n--- output:\n" + Output);
+                }
+                Thread.Sleep(200);
+            }
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Send("quit");
+                if (!process.WaitForExit(5000))
+                {
+                    process.Kill(true);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            process.Dispose();
+        }
+    }
+}
