@@ -258,9 +258,14 @@ namespace Xamarin.Forms.Platform.Android
                 var path = DrawablePath(image.Source);
                 line.Append(" [").Append((image.Source as FileImageSource)?.File ?? image.Source.ToString()).Append(path != null && File.Exists(path) ? "]" : " MISSING]");
             }
-            if (element is VisualElement ve && !ve.IsEnabled)
+            var ve = (VisualElement)element;
+            if (!ve.IsEnabled)
             {
                 line.Append(" (disabled)");
+            }
+            if (ve.Effects.Count > 0 || (label == null && !(element is Image) && ((IElementController)element).LogicalChildren.Count == 0))
+            {
+                line.Append(" @").Append(ve.X).Append(',').Append(ve.Y).Append(' ').Append(ve.Width).Append('x').Append(ve.Height);
             }
             text.AppendLine(line.ToString());
             foreach (var child in ((IElementController)element).LogicalChildren.OfType<VisualElement>().Where(OnScreen))
@@ -282,7 +287,7 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        /// <summary>The visible element named name (x:Name, or its text), or null.</summary>
+        /// <summary>The visible element named name (x:Name, its text, or its image's file), or null.</summary>
         public VisualElement Find(string name)
         {
             var names = new Dictionary<object, string>();
@@ -292,7 +297,7 @@ namespace Xamarin.Forms.Platform.Android
         static VisualElement Find(VisualElement element, string name, Dictionary<object, string> names)
         {
             CollectNames(element, names);
-            if ((names.TryGetValue(element, out var n) && n == name) || TextOf(element) == name)
+            if ((names.TryGetValue(element, out var n) && n == name) || TextOf(element) == name || ((element as Image)?.Source as FileImageSource)?.File == name)
             {
                 return element;
             }

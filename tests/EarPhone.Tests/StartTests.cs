@@ -71,5 +71,35 @@ namespace EarPhone.Tests
                 phone.WaitFor("[page] ConnectPage83");
             }
         }
+
+        [Fact]
+        public void BackKeyOnTheMainPagesSendsTheAppToTheBackground()
+        {
+            using (var phone = new PhoneSession(null))
+            {
+                phone.Send("tap Agree");
+                phone.Send("tap English");
+                phone.Send("swipe carouselViewControl 1");
+                phone.Send("tap AW-85");
+                phone.Send("tap skipImg");
+                phone.WaitFor("[page] MainPage");
+                phone.Send("deny");
+                phone.Send("answer no");
+                phone.Send("back");
+                phone.WaitFor("[phone] the app moved to the background");
+            }
+            using (var phone = new PhoneSession(null))
+            {
+                phone.Send("tap Agree");
+                phone.Send("tap English");
+                phone.Send("tap AW-83");
+                phone.WaitFor("[page] ConnectPage83");
+                phone.Send("tap skipImg");
+                phone.WaitFor("[page] MainPage83");
+                phone.Send("back");
+                phone.WaitFor("[phone] the app moved to the background");
+                Assert.Contains("MainPage83", phone.Show());
+            }
+        }
     }
 }

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Xunit;
+
+namespace EarPhone.Tests
+{
+    /// <summary>Jobs 4, 5 and 11's dropped link, on the stand-in phone with the headset stand-in.</summary>
+    public class ConnectTests
+    {
+        const string Headset85 = "LanveVel AW-85";
+        const string Headset83 = "LanveVel AW-83";
+
+        static PhoneSession OpenConnectPage(string model, params string[] args)
+        {
+            var phone = new PhoneSession(null, args);
+            phone.Send("tap Agree");
+            phone.Send("tap English");
+            if (model == "AW-85")
+            {
+                phone.Send("swipe carouselViewControl 1");
+            }
+            phone.Send("tap " + model);
+            return phone;
+        }
+
+        [Fact]
+        public void Model85ConnectsReadsTheHeadsetAndOpensMainPage()
+        {
+            using (var phone = OpenConnectPage("AW-85", "--headset", Headset85))
+            {
+                phone.WaitFor("[page] ConnectPage");
+                phone.Send("tap Connect");
+                phone.WaitFor("ACCESS_COARSE_LOCATION");
+                phone.Send("allow");
+                phone.WaitFor("request FF 01 00 08 00 0A 02 1A 06");
+                phone.WaitFor("reply FF 01 00 02 00 0A 82 1A 00 06");
+                phone.WaitFor("reply FF 01 00 08 00 0A 82 1A 00 04 02 04 07 07 00 00");
+                phone.WaitFor("reply FF 01 00 09 00 0A 82 1A 00 02 05 1F 40 00 00 18 00");
+                phone.WaitFor("reply FF 01 00 06 00 0A 82 1A 00 08 01 01 01 01");
+                phone.WaitFor("[page] MainPage");
+            }
+        }
+
+        [Fact]
+        public void Model85WithoutHeadsetGivesTheButtonBackAndSkipOrBackLeave()
+        {
+            using (var phone = OpenConnectPage("AW-85", "--bluetooth-off"))
+            {
+                phone.WaitFor("[page] ConnectPage");
+                phone.Send("tap Connect");
+                phone.Send("deny");
+                phone.WaitFor("[prompt] Cannot search for Bluetooth devices");
+                phone.Send("answer yes");
+                phone.WaitFor("[phone] opens android.settings.APPLICATION_DETAILS_SETTINGS package:earphone.droid");
+                phone.Send("tap Connect");
+                phone.Send("allow");
+                phone.WaitFor("[prompt] An app wants to turn on Bluetooth.");
+                phone.Send("answer yes");
+                phone.WaitFor("not found bonded device");
+                Assert.Contains("Button #connectBtn \"Connect\"", phone.Show());
+                phone.Send("back");
+                phone.WaitFor("[page] SelectDevicePage");
+                phone.Send("tap AW-85");
+                phone.Send("tap skipImg");
+                phone.WaitFor("[page] MainPage");
+            }
+        }
+
+        [Fact]
+        public void Model83ConnectsByItselfAndOpensMainPage83ThenLosesTheLink()
+        {
+            using (var phone = OpenConnectPage("AW-83", "--headset", Headset83))
+            {
+                phone.WaitFor("ACCESS_COARSE_LOCATION");
+                phone.Send("allow");
+                phone.WaitFor("reply FF 01 00 09 00 0A 82 1A 00 0B 00 53 00 00");
+                phone.WaitFor("[page] MainPage83");
+                phone.Send("headset " + Headset83 + " off");
+                phone.WaitFor("[toast] The headphones were disconnected.");
+                phone.ShowUntil("SelectLanguagePage");
+            }
+        }
+
+        [Fact]
+        public void Model83WithoutHeadsetOpensTheHelpPageAndItsTip()
+        {
+            using (var phone = OpenConnectPage("AW-83"))
+            {
+                phone.WaitFor("ACCESS_COARSE_LOCATION");
+                phone.Send("allow");
+                phone.WaitFor("[page] ConnectHelpPage83");
+                Assert.DoesNotContain("#tipName", phone.Show());
+                phone.Send("tap tipImg");
+                Assert.Contains("Image #tipImg [icon_up.png]", phone.ShowUntil("#tipName"));
+                phone.Send("tap tipImg");
+                Assert.Contains("Image #tipImg [icon_down.png]", phone.Show());
+            }
+        }
+
+        [Fact]
+        public void ScanStreamSplitsTwoFramesOfOneRead()
+        {
+            StandIn.Phone.AppDir = AppContext.BaseDirectory;
+            EarPhone.Droid.Bluetooth.Init(new Android.App.Activity());
+            var bluetooth = new EarPhone.Droid.Bluetooth { CurDevice = Android.Bluetooth.BluetoothAdapter.DefaultAdapter.GetRemoteDevice("00:11:22:33:44:55") };
+            var frames = new List<byte[]>();
+            bluetooth.DeviceDataReceived += (s, e) => frames.Add(e.Data);
+            var read = new byte[] { 0xFF, 0x01, 0x00, 0x01, 0x00, 0x0A, 0x86, 0x40, 0x00, 0xFF, 0x01, 0x01, 0x00, 0x00, 0x0A, 0xC0, 0x01, 0x75 };
+            typeof(EarPhone.Droid.Bluetooth).GetMethod("scanStream", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bluetooth, new object[] { read, read.Length });
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(read[..9], frames[0]);
+            Assert.Equal(read[9..], frames[1]);
+        }
+    }
+}
