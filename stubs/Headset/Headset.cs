@@ -71,6 +71,7 @@ namespace Headset
         private static readonly int BATTERY_MILLIVOLTS = 4000;
         private const int DATA_BYTES_PER_REQUEST = 250;
         private const int REBOOT_DROP_DELAY_MS = 300;
+        private const int DATA_CHUNK_WRITE_MS = 60;
         private const int REBOOT_OFF_MS = 3000;
 
         private static readonly int[] DefaultFrequencies = { 31, 125, 500, 2000, 8000 };
@@ -481,6 +482,8 @@ namespace Headset
 
         private void SendDataBytesReq(Link link)
         {
+            // Writing a chunk to flash takes the device a moment before it asks for the next.
+            Thread.Sleep(DATA_CHUNK_WRITE_MS);
             SendVmu(link, UPDATE_DATA_BYTES_REQ, new byte[]
             {
                 0x00, 0x00, 0x00, DATA_BYTES_PER_REQUEST, // bytes wanted, BE32

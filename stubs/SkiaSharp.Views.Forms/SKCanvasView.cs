@@ -25,6 +25,9 @@ namespace SkiaSharp.Views.Forms
 
         public SKSize CanvasSize { get; private set; }
 
+        /// <summary>Stand-in hook: how many pixels the last paint left not transparent, for the screen.</summary>
+        public int DrawnPixels { get; private set; }
+
         public void InvalidateSurface()
         {
             if (pending)
@@ -54,6 +57,16 @@ namespace SkiaSharp.Views.Forms
             using (var surface = SKSurface.Create(info))
             {
                 PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
+                using (var pixels = surface.PeekPixels())
+                {
+                    var bytes = pixels.GetPixelSpan();
+                    int drawn = 0;
+                    for (int i = 3; i < bytes.Length; i += 4)
+                    {
+                        drawn += bytes[i] != 0 ? 1 : 0;
+                    }
+                    DrawnPixels = drawn;
+                }
             }
         }
     }

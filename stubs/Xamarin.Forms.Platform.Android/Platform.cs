@@ -267,6 +267,14 @@ namespace Xamarin.Forms.Platform.Android
             {
                 line.Append(" @").Append(ve.X).Append(',').Append(ve.Y).Append(' ').Append(ve.Width).Append('x').Append(ve.Height);
             }
+            if (ve.Rotation != 0)
+            {
+                line.Append(" turned ").Append(ve.Rotation.ToString("0"));
+            }
+            if (element is SkiaSharp.Views.Forms.SKCanvasView canvas)
+            {
+                line.Append(" drawn ").Append(canvas.DrawnPixels).Append(" px");
+            }
             text.AppendLine(line.ToString());
             foreach (var child in ((IElementController)element).LogicalChildren.OfType<VisualElement>().Where(OnScreen))
             {

@@ -8,26 +8,10 @@ namespace EarPhone.Tests
     /// <summary>Jobs 4, 5 and 11's dropped link, on the stand-in phone with the headset stand-in.</summary>
     public class ConnectTests
     {
-        const string Headset85 = "LanveVel AW-85";
-        const string Headset83 = "LanveVel AW-83";
-
-        static PhoneSession OpenConnectPage(string model, params string[] args)
-        {
-            var phone = new PhoneSession(null, args);
-            phone.Send("tap Agree");
-            phone.Send("tap English");
-            if (model == "AW-85")
-            {
-                phone.Send("swipe carouselViewControl 1");
-            }
-            phone.Send("tap " + model);
-            return phone;
-        }
-
         [Fact]
         public void Model85ConnectsReadsTheHeadsetAndOpensMainPage()
         {
-            using (var phone = OpenConnectPage("AW-85", "--headset", Headset85))
+            using (var phone = PhoneSession.OpenConnectPage("AW-85", "--headset", PhoneSession.Headset85))
             {
                 phone.WaitFor("[page] ConnectPage");
                 phone.Send("tap Connect");
@@ -45,7 +29,7 @@ namespace EarPhone.Tests
         [Fact]
         public void Model85WithoutHeadsetGivesTheButtonBackAndSkipOrBackLeave()
         {
-            using (var phone = OpenConnectPage("AW-85", "--bluetooth-off"))
+            using (var phone = PhoneSession.OpenConnectPage("AW-85", "--bluetooth-off"))
             {
                 phone.WaitFor("[page] ConnectPage");
                 phone.Send("tap Connect");
@@ -70,13 +54,13 @@ namespace EarPhone.Tests
         [Fact]
         public void Model83ConnectsByItselfAndOpensMainPage83ThenLosesTheLink()
         {
-            using (var phone = OpenConnectPage("AW-83", "--headset", Headset83))
+            using (var phone = PhoneSession.OpenConnectPage("AW-83", "--headset", PhoneSession.Headset83))
             {
                 phone.WaitFor("ACCESS_COARSE_LOCATION");
                 phone.Send("allow");
                 phone.WaitFor("reply FF 01 00 09 00 0A 82 1A 00 0B 00 53 00 00");
                 phone.WaitFor("[page] MainPage83");
-                phone.Send("headset " + Headset83 + " off");
+                phone.Send("headset " + PhoneSession.Headset83 + " off");
                 phone.WaitFor("[toast] The headphones were disconnected.");
                 phone.ShowUntil("SelectLanguagePage");
             }
@@ -85,7 +69,7 @@ namespace EarPhone.Tests
         [Fact]
         public void Model83WithoutHeadsetOpensTheHelpPageAndItsTip()
         {
-            using (var phone = OpenConnectPage("AW-83"))
+            using (var phone = PhoneSession.OpenConnectPage("AW-83"))
             {
                 phone.WaitFor("ACCESS_COARSE_LOCATION");
                 phone.Send("allow");

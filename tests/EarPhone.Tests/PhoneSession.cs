@@ -52,6 +52,46 @@ namespace EarPhone.Tests
 
         public string DataDir { get; }
 
+        public const string Headset85 = "LanveVel AW-85";
+        public const string Headset83 = "LanveVel AW-83";
+
+        /// <summary>A first start through the language page to the connect page of model ("AW-83" or "AW-85").</summary>
+        public static PhoneSession OpenConnectPage(string model, params string[] args)
+        {
+            var phone = new PhoneSession(null, args);
+            phone.Send("tap Agree");
+            phone.Send("tap English");
+            if (model == "AW-85")
+            {
+                phone.Send("swipe carouselViewControl 1");
+            }
+            phone.Send("tap " + model);
+            return phone;
+        }
+
+        /// <summary>Model 85 connected to its headset, on MainPage, the microphone prompt open.</summary>
+        public static PhoneSession ConnectModel85(params string[] args)
+        {
+            var phone = OpenConnectPage("AW-85", args);
+            phone.WaitFor("[page] ConnectPage");
+            phone.Send("tap Connect");
+            phone.WaitFor("ACCESS_COARSE_LOCATION");
+            phone.Send("allow");
+            phone.WaitFor("RECORD_AUDIO");
+            phone.WaitFor("[page] MainPage");
+            return phone;
+        }
+
+        /// <summary>Model 83 connected to its headset, on MainPage83.</summary>
+        public static PhoneSession ConnectModel83(params string[] args)
+        {
+            var phone = OpenConnectPage("AW-83", args);
+            phone.WaitFor("ACCESS_COARSE_LOCATION");
+            phone.Send("allow");
+            phone.WaitFor("[page] MainPage83");
+            return phone;
+        }
+
         void Add(string line)
         {
             if (line == null)

@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace EarPhone.Tests
+{
+    /// <summary>Jobs 6 to 10: model 85's main pages and settings against the headset.</summary>
+    public class Model85Tests
+    {
+        /// <summary>A second of a loud 440 Hz tone, 16-bit mono PCM.</summary>
+        static string LoudWav()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "earphone-loud.wav");
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write("RIFF".ToCharArray());
+                writer.Write(36 + 88200);
+                writer.Write("WAVEfmt ".ToCharArray());
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)1);
+                writer.Write(44100);
+                writer.Write(88200);
+                writer.Write((short)2);
+                writer.Write((short)16);
+                writer.Write("data".ToCharArray());
+                writer.Write(88200);
+                for (int i = 0; i < 44100; i++)
+                {
+                    writer.Write((short)(12000 * Math.Sin(2 * Math.PI * 440 * i / 44100)));
+                }
+            }
+            return path;
+        }
+
+        static int Drawn(string screen, string canvas)
+        {
+            return int.Parse(Regex.Match(screen, "#" + canvas + " .* drawn (\\d+) px").Groups[1].Value);
+        }
+
+        static void DenyMicrophone(PhoneSession phone)
+        {
+            phone.Send("deny");
+            phone.WaitFor("[prompt] 无法访问麦克风");
+            phone.Send("answer no");
+        }
+
+        [Fact]
+        public void AncModeTapWritesTheStatusAndTheMicrophoneDrivesTheVisualizer()
+        {
+            using (var phone = PhoneSession.ConnectModel85("--headset", PhoneSession.Headset85, "--mic", LoudWav()))
+            {
+                int quiet = Drawn(phone.ShowUntil("drawn"), "canvasViewAnc");
+                phone.Send("allow");
+                phone.WaitFor("min audio buffer size");
+                phone.Send("wait 1000");
+                var screen = phone.Show();
+                Assert.True(Drawn(screen, "canvasViewAnc") > 2 * quiet, screen);
+                Assert.Matches("#anc30 \\[anc30.png\\] turned \\d+", screen);
+                phone.Send("tap anc_indoor.png");
+                phone.WaitFor("stored status: env 3, amp 7/7, anc 5/5");
+                Assert.Contains("Label \"Indoor\"", phone.Show());
+            }
+        }
+
+        [Fact]
+        public void AmplificationSliderAndCanvasDragWriteTheLevel()
+        {
+            using (var phone = PhoneSession.ConnectModel85("--headset", PhoneSession.Headset85))
+            {
+                DenyMicrophone(phone);
+                phone.Send("swipe carouselViewControl 1");
+                phone.WaitFor("stored status: env 5");
+                phone.Send("touch touchLayout down 30 8");
+                phone.Send("touch touchLayout move 100 8");
+                phone.Send("touch touchLayout up 150 8");
+                phone.WaitFor("stored status: env 5, amp 4/4");
+                phone.Send("wait 300");
+                phone.Send("touch canvasViewEnvir down 100 300");
+                phone.Send("touch canvasViewEnvir move 100 200");
+                phone.Send("touch canvasViewEnvir up 100 200");
+                phone.WaitFor("stored status: env 5, amp 3/3");
+            }
+        }
+
+        [Fact]
+        public void EqPresetsCustomNodeResetAndSaveReachTheHeadset()
+        {
+            using (var phone = PhoneSession.ConnectModel85("--headset", PhoneSession.Headset85))
+            {
+                DenyMicrophone(phone);
+                phone.Send("swipe carouselViewControl 2");
+                phone.Send("tap Pop");
+                phone.WaitFor("stored node 01: frequency 135, gain 32, q 5120");
+                phone.WaitFor("stored node 05: frequency 0, gain 0, q 4096");
+                phone.Send("tap Custom");
+                phone.WaitFor("stored node 05: frequency 8000, gain 0, q 6144");
+                // Node 3 (500 Hz, 0 dB) sits at log10(500 / 20) / 3 of the width, on the centre line.
+                phone.Send("touch canvasViewCustom down 167.7 130");
+                phone.Send("touch canvasViewCustom move 167.7 100");
+                phone.Send("touch canvasViewCustom move 190 90");
+                phone.Send("touch canvasViewCustom up 190 90");
+                var stored = Regex.Match(phone.WaitFor("stored node 03"), "frequency (\\d+), gain (\\d+), q (\\d+)");
+                var screen = phone.Show();
+                Assert.Contains("#freq \"" + stored.Groups[1].Value + " HZ\"", screen);
+                var shownGain = double.Parse(Regex.Match(screen, "#gain \"\\+([0-9.]+)dB\"").Groups[1].Value);
+                Assert.InRange(shownGain - int.Parse(stored.Groups[2].Value) / 10.0, 0, 0.1);
+                Assert.NotEqual("500", stored.Groups[1].Value);
+                phone.Send("tap Reset");
+                phone.WaitFor("stored node 03: frequency 500, gain 0, q 6144");
+                phone.Send("tap Save");
+                phone.WaitFor("saved changes");
+            }
+        }
+
+        [Fact]
+        public void PageSwipesWriteTheEnvModeAndStopWhileASliderIsHeld()
+        {
+            using (var phone = PhoneSession.ConnectModel85("--headset", PhoneSession.Headset85))
+            {
+                DenyMicrophone(phone);
+                phone.Send("tap anc_outdoor.png");
+                phone.WaitFor("stored status: env 2");
+                phone.Send("swipe carouselViewControl 1");
+                phone.WaitFor("stored status: env 5");
+                phone.Send("touch touchLayout down 100 8");
+                phone.Send("swipe carouselViewControl 2");
+                phone.WaitFor("[screen] the swipe does not turn carouselViewControl");
+                phone.Send("touch touchLayout up 100 8");
+                phone.Send("swipe carouselViewControl 2");
+                phone.WaitFor("stored status: env 2");
+                Assert.Contains("MainPageThree", phone.Show());
+            }
+        }
+
+        [Fact]
+        public void SettingsSwitchesResetLanguageAndModel()
+        {
+            using (var phone = PhoneSession.ConnectModel85("--headset", PhoneSession.Headset85))
+            {
+                DenyMicrophone(phone);
+                phone.Send("tap settingsImg");
+                phone.WaitFor("[page] SettingPage");
+                phone.Send("tap SmartSwitchOn");
+                phone.WaitFor("stored settings: light sensor 0, touch 1, auto shutdown 1, always on 1");
+                phone.Send("tap FlightModeOn");
+                phone.WaitFor("stored settings: light sensor 0, touch 1, auto shutdown 1, always on 0");
+                Assert.Contains("#SmartSwitchOff [switch_off.png]", phone.Show());
+                phone.Send("tap Factory reset");
+                phone.WaitFor("[prompt] Restore the factory settings?");
+                phone.Send("answer yes");
+                phone.WaitFor("factory reset");
+                phone.Send("tap Language");
+                Assert.Contains("Label \"设置\"", phone.Show());
+                phone.Send("back");
+                phone.WaitFor("[page] MainPage");
+                Assert.DoesNotContain("Noise Cancelling", phone.Show());
+                phone.Send("tap settingsImg");
+                phone.Send("headset " + PhoneSession.Headset85 + " off");
+                phone.WaitFor("socket被断开");
+                phone.Send("tap 型号");
+                phone.WaitFor("[page] ConnectPage");
+            }
+        }
+    }
+}
