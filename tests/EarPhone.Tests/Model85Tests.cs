@@ -9,30 +9,11 @@ namespace EarPhone.Tests
     /// <summary>Jobs 6 to 10: model 85's main pages and settings against the headset.</summary>
     public class Model85Tests
     {
-        /// <summary>A second of a loud 440 Hz tone, 16-bit mono PCM.</summary>
+        /// <summary>A second of a loud 440 Hz tone.</summary>
         static string LoudWav()
         {
-            var path = Path.Combine(Path.GetTempPath(), "earphone-loud.wav");
-            using (var writer = new BinaryWriter(File.Create(path)))
-            {
-                writer.Write("RIFF".ToCharArray());
-                writer.Write(36 + 88200);
-                writer.Write("WAVEfmt ".ToCharArray());
-                writer.Write(16);
-                writer.Write((short)1);
-                writer.Write((short)1);
-                writer.Write(44100);
-                writer.Write(88200);
-                writer.Write((short)2);
-                writer.Write((short)16);
-                writer.Write("data".ToCharArray());
-                writer.Write(88200);
-                for (int i = 0; i < 44100; i++)
-                {
-                    writer.Write((short)(12000 * Math.Sin(2 * Math.PI * 440 * i / 44100)));
-                }
-            }
-            return path;
+            var samples = Enumerable.Range(0, 44100).Select(i => (short)(12000 * Math.Sin(2 * Math.PI * 440 * i / 44100))).ToArray();
+            return PhoneSession.WriteWav(Path.Combine(Path.GetTempPath(), "earphone-loud.wav"), 44100, samples);
         }
 
         static int Drawn(string screen, string canvas)

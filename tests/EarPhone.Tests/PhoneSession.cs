@@ -55,6 +55,32 @@ namespace EarPhone.Tests
         public const string Headset85 = "LanveVel AW-85";
         public const string Headset83 = "LanveVel AW-83";
 
+        /// <summary>Writes 16-bit mono PCM samples as a WAV file.</summary>
+        public static string WriteWav(string path, int sampleRate, short[] samples)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write("RIFF".ToCharArray());
+                writer.Write(36 + samples.Length * 2);
+                writer.Write("WAVEfmt ".ToCharArray());
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)1);
+                writer.Write(sampleRate);
+                writer.Write(sampleRate * 2);
+                writer.Write((short)2);
+                writer.Write((short)16);
+                writer.Write("data".ToCharArray());
+                writer.Write(samples.Length * 2);
+                foreach (var sample in samples)
+                {
+                    writer.Write(sample);
+                }
+            }
+            return path;
+        }
+
         /// <summary>A first start through the language page to the connect page of model ("AW-83" or "AW-85").</summary>
         public static PhoneSession OpenConnectPage(string model, params string[] args)
         {
