@@ -53,6 +53,7 @@ namespace EarPhone.Tests
                 phone.Send("answer yes");
                 phone.WaitFor("[toast] The headphones were disconnected.");
                 phone.Send("tap English");
+                phone.WaitFor("[page] SelectDevicePage");
                 phone.Send("tap AW-83");
                 phone.WaitFor("[page] MainPage83");
                 phone.Send("tap Firmware update");

@@ -78,7 +78,19 @@ namespace EarPhone.Tests
                 phone.WaitFor("stored node 05: frequency 0, gain 0, q 4096");
                 phone.Send("tap Custom");
                 phone.WaitFor("stored node 05: frequency 8000, gain 0, q 6144");
-                // Node 3 (500 Hz, 0 dB) sits at log10(500 / 20) / 3 of the width, on the centre line.
+                // Node 3 (500 Hz, 0 dB) sits at log10(500 / 20) / 3 of the width, on the centre line;
+                // focused, its right Q handle lies 94.5 to the right and 64.4 below.
+                phone.Send("touch canvasViewCustom down 167.7 130");
+                phone.Send("touch canvasViewCustom up 167.7 130");
+                phone.WaitFor("stored node 03");
+                phone.Send("wait 300");
+                phone.Send("touch canvasViewCustom down 262.2 194.4");
+                phone.Send("touch canvasViewCustom move 300 194.4");
+                phone.Send("touch canvasViewCustom up 300 194.4");
+                var q = int.Parse(Regex.Match(phone.WaitFor("stored node 03"), "q (\\d+)").Groups[1].Value) / 4096.0;
+                Assert.InRange(q, 0.25, 1.4);
+                Assert.Contains("#q \"Q:" + q.ToString("0.00") + "\"", phone.Show());
+                phone.Send("wait 300");
                 phone.Send("touch canvasViewCustom down 167.7 130");
                 phone.Send("touch canvasViewCustom move 167.7 100");
                 phone.Send("touch canvasViewCustom move 190 90");
@@ -123,7 +135,8 @@ namespace EarPhone.Tests
             {
                 DenyMicrophone(phone);
                 phone.Send("tap settingsImg");
-                phone.WaitFor("[page] SettingPage");
+                // The page reads the settings first.
+                phone.WaitFor("reply FF 01 00 06 00 0A 82 1A 00 08");
                 phone.Send("tap SmartSwitchOn");
                 phone.WaitFor("stored settings: light sensor 0, touch 1, auto shutdown 1, always on 1");
                 phone.Send("tap FlightModeOn");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 
 namespace EarPhone.Tests
@@ -52,8 +53,14 @@ namespace EarPhone.Tests
 
         public string DataDir { get; }
 
-        public const string Headset85 = "LanveVel AW-85";
-        public const string Headset83 = "LanveVel AW-83";
+        /// <summary>The headset names the connect pages look for.</summary>
+        public static readonly string Headset85 = NameFilterOf(typeof(ConnectPage));
+        public static readonly string Headset83 = NameFilterOf(typeof(ConnectPage83));
+
+        static string NameFilterOf(Type connectPage)
+        {
+            return (string)connectPage.GetField("BluetoothLeDeviceName", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
 
         /// <summary>Writes 16-bit mono PCM samples as a WAV file.</summary>
         public static string WriteWav(string path, int sampleRate, short[] samples)
@@ -87,6 +94,7 @@ namespace EarPhone.Tests
             var phone = new PhoneSession(null, args);
             phone.Send("tap Agree");
             phone.Send("tap English");
+            phone.WaitFor("[page] SelectDevicePage");
             if (model == "AW-85")
             {
                 phone.Send("swipe carouselViewControl 1");

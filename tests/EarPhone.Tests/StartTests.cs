@@ -79,6 +79,7 @@ namespace EarPhone.Tests
             {
                 phone.Send("tap Agree");
                 phone.Send("tap English");
+                phone.WaitFor("[page] SelectDevicePage");
                 phone.Send("swipe carouselViewControl 1");
                 phone.Send("tap AW-85");
                 phone.Send("tap skipImg");
@@ -92,6 +93,7 @@ namespace EarPhone.Tests
             {
                 phone.Send("tap Agree");
                 phone.Send("tap English");
+                phone.WaitFor("[page] SelectDevicePage");
                 phone.Send("tap AW-83");
                 phone.WaitFor("[page] ConnectPage83");
                 phone.Send("tap skipImg");
