@@ -52,6 +52,7 @@ namespace EarPhone.Tests
                 phone.WaitFor("[prompt] Upgrade complete.");
                 phone.Send("answer yes");
                 phone.WaitFor("[toast] The headphones were disconnected.");
+                phone.ShowUntil("Button \"English\"");
                 phone.Send("tap English");
                 phone.WaitFor("[page] SelectDevicePage");
                 phone.Send("tap AW-83");
