@@ -101,11 +101,6 @@ namespace Headset
         private List<byte> mImage = new List<byte>();
         private bool mValidationAnswered;
 
-        /// <summary>
-        /// Raised whenever the headset drops a live link (switch-off or reboot).
-        /// </summary>
-        public event Action LinkDropped;
-
         public Headset(string name, string address)
         {
             Name = name;
@@ -156,7 +151,7 @@ namespace Headset
                 dropped = DropLinks();
             }
             Log("switched off");
-            RaiseLinkDropped(dropped);
+            LogDroppedLinks(dropped);
         }
 
         public void SwitchOn()
@@ -517,7 +512,7 @@ namespace Headset
                     dropped = DropLinks();
                 }
                 Log("rebooting");
-                RaiseLinkDropped(dropped);
+                LogDroppedLinks(dropped);
 
                 Thread.Sleep(REBOOT_OFF_MS);
                 bool back = false;
@@ -540,7 +535,7 @@ namespace Headset
         }
 
         /// <summary>
-        /// Drops every live link; call under mLock, then raise LinkDropped for the result.
+        /// Drops every live link; call under mLock, then log the result.
         /// </summary>
         private List<Link> DropLinks()
         {
@@ -557,12 +552,11 @@ namespace Headset
             return dropped;
         }
 
-        private void RaiseLinkDropped(List<Link> dropped)
+        private void LogDroppedLinks(List<Link> dropped)
         {
             foreach (Link link in dropped)
             {
                 Log("link dropped");
-                LinkDropped?.Invoke();
             }
         }
 

@@ -1,16 +1,13 @@
 // Stand-in for Microsoft.AppCenter with Analytics and Crashes (a service not rebuilt here): Start
-// records that it was called and sends nothing.
+// sends nothing.
 using System;
 
 namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        public static bool Configured { get; private set; }
-
         public static void Start(string appSecret, params Type[] services)
         {
-            Configured = true;
         }
     }
 }

@@ -207,10 +207,5 @@ namespace Android.App
             StandIn.Phone.Dialogs.Add(this);
             StandIn.Phone.Print("[dialog] shown, width " + Window.Attributes.Width + " px");
         }
-
-        public void Dismiss()
-        {
-            StandIn.Phone.Dialogs.Remove(this);
-        }
     }
 }

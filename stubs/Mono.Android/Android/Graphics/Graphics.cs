@@ -1,5 +1,5 @@
 // Stand-in for Android.Graphics (Mono.Android): colours, colour filters and drawables (the app's
-// drawable files, their size read from the PNG header).
+// drawable files by name).
 using System;
 using System.IO;
 
@@ -48,23 +48,15 @@ namespace Android.Graphics.Drawables
     {
         /// <summary>Stand-in hook: the drawable's file, or null for one made in code.</summary>
         public string FileName { get; private set; }
-        public int IntrinsicWidth { get; private set; } = -1;
-        public int IntrinsicHeight { get; private set; } = -1;
         public Color? ColorFilter { get; private set; }
 
         internal static Drawable FromFile(string path)
         {
-            var drawable = new Drawable { FileName = Path.GetFileName(path) };
-            using (var stream = File.OpenRead(path))
+            if (!File.Exists(path))
             {
-                var header = new byte[24];
-                if (stream.Read(header, 0, 24) == 24)
-                {
-                    drawable.IntrinsicWidth = (header[16] << 24) | (header[17] << 16) | (header[18] << 8) | header[19];
-                    drawable.IntrinsicHeight = (header[20] << 24) | (header[21] << 16) | (header[22] << 8) | header[23];
-                }
+                throw new Android.Content.Res.Resources.NotFoundException("File " + path);
             }
-            return drawable;
+            return new Drawable { FileName = Path.GetFileName(path) };
         }
 
         public void SetColorFilter(Color color, PorterDuff.Mode mode)

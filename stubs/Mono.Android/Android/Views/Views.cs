@@ -31,18 +31,10 @@ namespace Android.Views
 
         public MotionEventActions Action { get; }
         public MotionEventActions ActionMasked => Action;
-        public int ActionIndex => 0;
-        public int PointerCount => 1;
-
-        public int GetPointerId(int pointerIndex) => 0;
 
         public float GetX() => x;
 
         public float GetY() => y;
-
-        public float GetX(int pointerIndex) => x;
-
-        public float GetY(int pointerIndex) => y;
     }
 
     public enum StatusBarVisibility
@@ -205,7 +197,6 @@ namespace Android.Views
     public class Display : Java.Lang.Object
     {
         public int Width => StandIn.Phone.WidthPixels;
-        public int Height => StandIn.Phone.HeightPixels;
     }
 
     public interface IWindowManager
