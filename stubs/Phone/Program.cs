@@ -139,10 +139,15 @@ namespace Phone
         {
             var screen = PhonePlatform.Current;
             string error = null;
+            if (screen == null)
+            {
+                StandIn.Phone.Print("[screen] nothing is shown yet");
+                return;
+            }
             switch (words[0])
             {
                 case "show":
-                    StandIn.Phone.Print(screen?.Show() ?? "[screen] nothing shown");
+                    StandIn.Phone.Print(screen.Show());
                     break;
                 case "tap":
                     error = screen.Tap(string.Join(" ", words.Skip(1)));

@@ -54,15 +54,12 @@ namespace EarPhone.Tests
         [Fact]
         public void Model83ConnectsByItselfAndOpensMainPage83ThenLosesTheLink()
         {
-            using (var phone = PhoneSession.OpenConnectPage("AW-83", "--headset", PhoneSession.Headset83))
+            using (var phone = PhoneSession.ConnectModel83("--headset", PhoneSession.Headset83))
             {
-                phone.WaitFor("ACCESS_COARSE_LOCATION");
-                phone.Send("allow");
-                phone.WaitFor("reply FF 01 00 09 00 0A 82 1A 00 0B 00 53 00 00");
-                phone.WaitFor("[page] MainPage83");
+                Assert.Contains("reply FF 01 00 09 00 0A 82 1A 00 0B 00 53 00 00", phone.Output);
                 phone.Send("headset " + PhoneSession.Headset83 + " off");
                 phone.WaitFor("[toast] The headphones were disconnected.");
-                phone.ShowUntil("SelectLanguagePage");
+                Assert.DoesNotContain("MainPage83", phone.ShowUntil("SelectDevicePage"));
             }
         }
 

@@ -52,9 +52,7 @@ namespace EarPhone.Tests
                 phone.WaitFor("[prompt] Upgrade complete.");
                 phone.Send("answer yes");
                 phone.WaitFor("[toast] The headphones were disconnected.");
-                phone.ShowUntil("Button \"English\"");
-                phone.Send("tap English");
-                phone.WaitFor("[page] SelectDevicePage");
+                phone.ShowUntil("SelectDevicePage");
                 phone.Send("tap AW-83");
                 phone.WaitFor("[page] MainPage83");
                 phone.Send("tap Firmware update");

@@ -136,7 +136,7 @@ namespace EarPhone.Tests
                 DenyMicrophone(phone);
                 phone.Send("tap settingsImg");
                 // The page reads the settings first.
-                phone.WaitFor("reply FF 01 00 06 00 0A 82 1A 00 08");
+                phone.WaitFor("updated settings");
                 phone.Send("tap SmartSwitchOn");
                 phone.WaitFor("stored settings: light sensor 0, touch 1, auto shutdown 1, always on 1");
                 phone.Send("tap FlightModeOn");

@@ -49,6 +49,8 @@ namespace EarPhone.Tests
             process.Start();
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
+            // A user starts once the app shows its first page.
+            WaitFor("[page] ");
         }
 
         public string DataDir { get; }
@@ -116,10 +118,25 @@ namespace EarPhone.Tests
             return phone;
         }
 
-        /// <summary>Model 83 connected to its headset, on MainPage83.</summary>
+        /// <summary>A later start: the language was chosen in an earlier one, so the device page is the first page.</summary>
+        public static PhoneSession LaterStart(params string[] args)
+        {
+            string data;
+            using (var first = new PhoneSession(null))
+            {
+                first.Send("tap Agree");
+                first.Send("tap English");
+                first.WaitFor("[page] SelectDevicePage");
+                data = first.DataDir;
+            }
+            return new PhoneSession(data, args);
+        }
+
+        /// <summary>Model 83 connected to its headset after a later start, on MainPage83.</summary>
         public static PhoneSession ConnectModel83(params string[] args)
         {
-            var phone = OpenConnectPage("AW-83", args);
+            var phone = LaterStart(args);
+            phone.Send("tap AW-83");
             phone.WaitFor("ACCESS_COARSE_LOCATION");
             phone.Send("allow");
             phone.WaitFor("[page] MainPage83");
