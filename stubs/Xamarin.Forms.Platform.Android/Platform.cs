@@ -263,7 +263,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 line.Append(" (disabled)");
             }
-            if (ve.Effects.Count > 0 || (label == null && !(element is Image) && ((IElementController)element).LogicalChildren.Count == 0))
+            if (ve.Effects.Count > 0 || (!(element is Label) && !(element is Image) && ((IElementController)element).LogicalChildren.Count == 0))
             {
                 line.Append(" @").Append(ve.X).Append(',').Append(ve.Y).Append(' ').Append(ve.Width).Append('x').Append(ve.Height);
             }

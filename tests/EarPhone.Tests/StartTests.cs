@@ -46,6 +46,13 @@ namespace EarPhone.Tests
                 phone.WaitFor("[page] PrivacyPolicyPage");
                 phone.Send("back");
                 phone.WaitFor("[page] SelectLanguagePage");
+                phone.Send("tap Agree");
+                phone.Send("tap English");
+                phone.WaitFor("[page] SelectDevicePage");
+                phone.Send("tap Privacy Policy");
+                phone.WaitFor("[page] PrivacyPolicyPage");
+                phone.Send("back");
+                phone.WaitFor("[page] SelectDevicePage");
             }
         }
 

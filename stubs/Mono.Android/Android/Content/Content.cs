@@ -253,7 +253,10 @@ namespace Android.Content.Res
 
         public Stream OpenRawResource(int id)
         {
-            var name = Names[id];
+            if (!Names.TryGetValue(id, out var name))
+            {
+                throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+            }
             var dir = Path.Combine(StandIn.Phone.AppDir, "Droid", "Resources", name.Key);
             var file = Directory.GetFiles(dir, name.Value + ".*").FirstOrDefault();
             if (file == null)
