@@ -382,7 +382,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return "no visible element " + name;
             }
-            var native = ((dynamic)renderer).NativeView as AView ?? renderer.View;
+            var native = ((INativeViewHolder)renderer).NativeView;
             if (native is global::Android.Widget.SeekBar seekBar)
             {
                 seekBar.Width = (int)(element.Width * StandIn.Phone.Density);

@@ -55,7 +55,13 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    public abstract class VisualElementRenderer<TElement> : AViewGroup, IVisualElementRenderer, IEffectControlProvider where TElement : VisualElement
+    /// <summary>The renderer's native view that touches reach.</summary>
+    interface INativeViewHolder
+    {
+        AView NativeView { get; }
+    }
+
+    public abstract class VisualElementRenderer<TElement> : AViewGroup, IVisualElementRenderer, IEffectControlProvider, INativeViewHolder where TElement : VisualElement
     {
         protected VisualElementRenderer(Context context) : base(context)
         {
@@ -68,8 +74,8 @@ namespace Xamarin.Forms.Platform.Android
         public TElement Element { get; private set; }
         VisualElement IVisualElementRenderer.Element => Element;
         public AView View => this;
-        /// <summary>The native view that touches reach.</summary>
         internal virtual AView NativeView => this;
+        AView INativeViewHolder.NativeView => NativeView;
 
         public void SetElement(VisualElement element)
         {
