@@ -1,5 +1,5 @@
 // The stand-in phone: starts the app's launcher activity on a main thread that runs the UI loop,
-// and reads the user's input from stdin, one screen command a line (shared/DESIGN.md, "The screen").
+// and reads the user's input from stdin, one screen command a line (README.md, "Start").
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,6 +61,8 @@ namespace Phone
             Activity.Launch(new Intent(null, launcher));
             new Thread(ReadInput) { IsBackground = true }.Start();
             StandIn.Phone.Loop();
+            // Android ends the app's process, the app's own threads with it.
+            Environment.Exit(0);
             return 0;
         }
 

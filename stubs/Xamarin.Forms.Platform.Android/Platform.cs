@@ -374,6 +374,8 @@ namespace Xamarin.Forms.Platform.Android
             return (view as global::Android.Views.ViewGroup)?.Children.Select(c => FindNative(c, name)).FirstOrDefault(v => v != null);
         }
 
+        AView touchTarget;
+
         /// <summary>A native touch on the element's native view at (x, y) in Forms units.</summary>
         public string Touch(string name, string action, double x, double y)
         {
@@ -388,7 +390,16 @@ namespace Xamarin.Forms.Platform.Android
                 seekBar.Width = (int)(element.Width * StandIn.Phone.Density);
             }
             var motion = action == "down" ? global::Android.Views.MotionEventActions.Down : action == "move" ? global::Android.Views.MotionEventActions.Move : global::Android.Views.MotionEventActions.Up;
-            native.DispatchTouchEvent(new global::Android.Views.MotionEvent(motion, (float)(x * StandIn.Phone.Density), (float)(y * StandIn.Phone.Density)));
+            // As on Android, a touch's later events go only to the view that handled its down event.
+            if (motion != global::Android.Views.MotionEventActions.Down && native != touchTarget)
+            {
+                return name + " did not handle the touch's down event";
+            }
+            bool handled = native.DispatchTouchEvent(new global::Android.Views.MotionEvent(motion, (float)(x * StandIn.Phone.Density), (float)(y * StandIn.Phone.Density)));
+            if (motion != global::Android.Views.MotionEventActions.Move)
+            {
+                touchTarget = motion == global::Android.Views.MotionEventActions.Down && handled ? native : null;
+            }
             return null;
         }
     }

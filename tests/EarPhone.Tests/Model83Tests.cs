@@ -27,6 +27,7 @@ namespace EarPhone.Tests
                 phone.Send("tap zhLanguageImg");
                 var screen = phone.ShowUntil("enLanguageImg");
                 Assert.DoesNotContain("Commute mode", screen);
+                Assert.DoesNotContain("icon_setting.png", screen);
                 phone.Send("tap 固件更新");
                 phone.WaitFor("[page] UpdatePage83");
             }

@@ -238,15 +238,20 @@ namespace EarPhone.Tests
             try
             {
                 Send("quit");
-                if (!process.WaitForExit(5000))
-                {
-                    process.Kill(true);
-                }
             }
-            catch (Exception)
+            catch (IOException)
             {
             }
+            bool ended = process.WaitForExit(5000);
+            if (!ended)
+            {
+                process.Kill(true);
+            }
             process.Dispose();
+            if (!ended)
+            {
+                throw new TimeoutException("the phone did not end on quit:\n" + Output);
+            }
         }
     }
 }

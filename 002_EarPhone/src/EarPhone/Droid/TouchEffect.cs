@@ -56,8 +56,6 @@ namespace EarPhone.Droid
                     libTouchEffect.OnTouchAction(Element, new TouchActionEventArgs(TouchActionType.Cancelled, point));
                     break;
             }
-            // Keeps the following moves coming to this view while Capture is set.
-            args.Handled = libTouchEffect.Capture;
         }
     }
 }
