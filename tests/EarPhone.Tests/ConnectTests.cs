@@ -68,6 +68,17 @@ namespace EarPhone.Tests
         {
             using (var phone = PhoneSession.OpenConnectPage("AW-83"))
             {
+                // A page left behind must not answer the next page's permission results.
+                for (int i = 0; i < 2; i++)
+                {
+                    phone.WaitFor("ACCESS_COARSE_LOCATION");
+                    phone.Send("deny");
+                    phone.WaitFor("[prompt] Cannot search for Bluetooth devices");
+                    phone.Send("answer no");
+                    phone.Send("back");
+                    phone.WaitFor("[page] SelectDevicePage");
+                    phone.Send("tap AW-83");
+                }
                 phone.WaitFor("ACCESS_COARSE_LOCATION");
                 phone.Send("allow");
                 phone.WaitFor("[page] ConnectHelpPage83");
@@ -76,6 +87,7 @@ namespace EarPhone.Tests
                 Assert.Contains("Image #tipImg [icon_up.png]", phone.ShowUntil("#tipName"));
                 phone.Send("tap tipImg");
                 Assert.Contains("Image #tipImg [icon_down.png]", phone.Show());
+                Assert.Equal(2, phone.Output.Split("[prompt] Cannot search").Length - 1);
             }
         }
 

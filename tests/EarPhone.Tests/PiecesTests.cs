@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
+using Android.Media;
 using Android.Views;
 using Android.Widget;
 using EarPhone.Droid;
+using Net.Galvonix.AudioVisualizer;
 using Net.Galvonix.UI;
 using Net.Galvonix.Xam.Plugin.AppVersion;
 using Xamarin.Forms;
@@ -95,6 +98,35 @@ namespace EarPhone.Tests
             Assert.Equal(864, dialog.Window.Attributes.Width);
             dialog.FindViewById<Android.Widget.Button>(Resource.Id.yesBtn).PerformClick();
             Assert.True(ok);
+
+            var clicks = new ClickCounter();
+            var withListener = new MyDialog(activity, clicks);
+            OnMainThread(withListener.Show);
+            withListener.FindViewById<Android.Widget.Button>(Resource.Id.yesBtn).PerformClick();
+            Assert.Equal(1, clicks.Count);
+        }
+
+        class ClickCounter : Java.Lang.Object, Android.Views.View.IOnClickListener
+        {
+            public int Count;
+
+            public void OnClick(Android.Views.View v)
+            {
+                Count++;
+            }
+        }
+
+        [Fact]
+        public void RecorderStartedRightAfterStopReleasesTheFirstRecorder()
+        {
+            Assert.NotNull(activity);
+            var recorder = DependencyService.Get<IRecordAudioService>();
+            OnMainThread(recorder.Start);
+            var first = (AudioRecord)typeof(RecordAudioService).GetField("audioRecord", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(recorder);
+            OnMainThread(() => { recorder.Stop(); recorder.Start(); });
+            Thread.Sleep(300);
+            Assert.Throws<Java.Lang.Exception>(() => first.ReadAsync(new short[1], 0, 1).GetAwaiter().GetResult());
+            OnMainThread(recorder.Stop);
         }
 
         [Fact]

@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+using System.IO;
 using Xunit;
 
 namespace EarPhone.Tests
@@ -44,6 +47,7 @@ namespace EarPhone.Tests
             Assert.Equal(new byte[] { 0xAA, 0xBB }, packet.GetData());
             Assert.Equal(-1, VMUPacket.BuildPacketFromBytes(new byte[] { 0x03, 0x00 }).GetOpCode());
             Assert.Equal(-1, VMUPacket.BuildPacketFromBytes(new byte[] { 0x03, 0x00, 0x05, 0xAA }).GetOpCode());
+            Assert.Equal(0xAA, VMUPacket.BuildPacketFromBytes(new byte[] { 0x03, 0x00, 0x01, 0xAA }).GetFirstData());
             Assert.Equal(new byte[] { 0x07, 0x00, 0x00 }, new VMUPacket(OpCodes.UPDATE_ABORT_REQ, 0, null).getBytes());
         }
 
@@ -84,6 +88,30 @@ namespace EarPhone.Tests
 
             controller.ParseReceivedData(Reply(0x00, 0x04, 0x04));
             Assert.Equal(EnvMode.AncSubway, controller.device.CurEnvMode);
+        }
+    
+        [Fact]
+        public void CustomNodesSavedUnderACommaDecimalCultureLoadBack()
+        {
+            StandIn.Phone.DataDir = Path.Combine(Path.GetTempPath(), "earphone-test-" + Guid.NewGuid().ToString("N"));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var controller = new DeviceController { device = new MyDevice() };
+                var node = controller.device.EqModeList[controller.device.EqModeList.Count - 1].listNodes[2];
+                controller.device.CurEqIndex = controller.device.EqModeList.Count - 1;
+                (node.gain, node.q) = (8.9f, 1.25f);
+                controller.ReadRealCustomizeEqData();
+                (node.gain, node.q) = (0f, 1.5f);
+                controller.device.CurEqIndex = 0;
+                controller.ReadRealCustomizeEqData();
+                Assert.Equal((8.9f, 1.25f), (node.gain, node.q));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

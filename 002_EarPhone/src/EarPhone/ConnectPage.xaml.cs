@@ -143,6 +143,8 @@ namespace EarPhone
 
         private BluetoothConnectStatus curBluetoothConnectStatus;
 
+        private bool isClosed;
+
         private ConnectPageContext context = new ConnectPageContext();
 
         public ConnectPage()
@@ -154,7 +156,7 @@ namespace EarPhone
 
             // Pulses the points outward: step 0 shows only the smallest, steps 1 and 3 also show
             // the middle one, and step 2 shows all three. After step 4 the highlight colour
-            // toggles for the next cycle. The timer callback returns true, so it never stops.
+            // toggles for the next cycle. The timer stops once the page has closed.
             Device.StartTimer(TimeSpan.FromSeconds(0.5), () =>
             {
                 count++;
@@ -189,13 +191,10 @@ namespace EarPhone
                     count = -1;
                     isPointSelectedState = !isPointSelectedState;
                 }
-                return true;
+                return !isClosed;
             });
 
             App.bluetooth.BluetoothDeviceNameFilter = BluetoothLeDeviceName;
-
-            ZalleNor.Permissions.PermissionManager.PermissionGranted += OnPermissionGranted;
-            ZalleNor.Permissions.PermissionManager.PermissionRejected += OnPermissionRejected;
         }
 
         private void InitPointImageLayout()
@@ -234,14 +233,16 @@ namespace EarPhone
         {
             base.OnAppearing();
             OnBluetoothConnectStatusChanged(BluetoothConnectStatus.AllInOne);
-            // Bluetooth handlers are attached only while the page is visible and removed in
-            // OnDisappearing, so they are never doubled.
+            // Bluetooth and permission handlers are attached only while the page is visible and
+            // removed in OnDisappearing, so they are never doubled.
             App.bluetooth.SearchingStarted += OnSearchingStarted;
             App.bluetooth.DeviceFound += OnDeviceFound;
             App.bluetooth.DeviceReady += OnDeviceReady;
             App.bluetooth.DeviceDisconnected += OnDeviceDisconnected;
             App.bluetooth.SearchTimeOut += OnSearchTimeOut;
             App.bluetooth.DeviceConnectFailed += OnDeviceConnectFailed;
+            ZalleNor.Permissions.PermissionManager.PermissionGranted += OnPermissionGranted;
+            ZalleNor.Permissions.PermissionManager.PermissionRejected += OnPermissionRejected;
         }
 
         protected override void OnDisappearing()
@@ -252,6 +253,10 @@ namespace EarPhone
             App.bluetooth.DeviceDisconnected -= OnDeviceDisconnected;
             App.bluetooth.SearchTimeOut -= OnSearchTimeOut;
             App.bluetooth.DeviceConnectFailed -= OnDeviceConnectFailed;
+            ZalleNor.Permissions.PermissionManager.PermissionGranted -= OnPermissionGranted;
+            ZalleNor.Permissions.PermissionManager.PermissionRejected -= OnPermissionRejected;
+            // The page closes when it disappears, which ends the point timer.
+            isClosed = true;
             base.OnDisappearing();
         }
 

@@ -28,6 +28,7 @@ namespace EarPhone
 
         private ConnectPageContext context = new ConnectPageContext();
         private bool resetBugTimer = true;
+        private bool isClosed;
 
         public ConnectPage83()
         {
@@ -54,16 +55,10 @@ namespace EarPhone
                 this.indicatorImg.TranslationX = Math.Sin(this.curDegress * Math.PI / 180) * (this.imgLayout.Width - this.indicatorImg.Width) / 2;
                 this.indicatorImg.TranslationY = (this.imgLayout.Height - this.indicatorImg.Height) / 2 - Math.Cos(this.curDegress * Math.PI / 180) * this.imgLayout.Height / 2;
 
-                return true;
+                return !this.isClosed;
             });
 
             App.bluetooth.BluetoothDeviceNameFilter = BluetoothLeDeviceName;
-
-            // permission listener
-            PermissionManager.PermissionGranted += this.OnPermissionGranted;
-            // These handlers are added every time a page is built and are never removed, so each
-            // page created before keeps reacting to permission results.
-            PermissionManager.PermissionRejected += this.OnPermissionRejected;
         }
 
         private void OnBluetoothConnectStatusChanged(BluetoothConnectStatus status)
@@ -111,6 +106,10 @@ namespace EarPhone
             App.bluetooth.SearchTimeOut += this.OnSearchTimeOut;
             App.bluetooth.DeviceConnectFailed += OnDeviceConnectFailed;
 
+            // permission listener, removed in OnDisappearing like the Bluetooth handlers
+            PermissionManager.PermissionGranted += this.OnPermissionGranted;
+            PermissionManager.PermissionRejected += this.OnPermissionRejected;
+
             this.curDegress = 0;
 
             // The search starts once, one second after the page appears; returning false stops the
@@ -127,6 +126,10 @@ namespace EarPhone
             App.bluetooth.DeviceDisconnected -= this.OnDeviceDisconnected;
             App.bluetooth.SearchTimeOut -= this.OnSearchTimeOut;
             App.bluetooth.DeviceConnectFailed -= OnDeviceConnectFailed;
+            PermissionManager.PermissionGranted -= this.OnPermissionGranted;
+            PermissionManager.PermissionRejected -= this.OnPermissionRejected;
+            // The page closes when it disappears, which ends the indicator timer.
+            this.isClosed = true;
 
             base.OnDisappearing();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
@@ -75,7 +76,7 @@ namespace EarPhone
 			// The node is sent regardless, but only stored locally while a device is connected.
 			if(App.bluetooth.IsDeviceConnected())
             {
-				Preferences.Set(NodePrefix + nodeIndex, node.freq + "," + node.gain + "," + node.q);
+				Preferences.Set(NodePrefix + nodeIndex, node.freq + "," + node.gain.ToString(CultureInfo.InvariantCulture) + "," + node.q.ToString(CultureInfo.InvariantCulture));
 			}
 		}
 
@@ -380,13 +381,13 @@ namespace EarPhone
 						string[] nodeArray = nodePref.Split(new string[] { ",", }, StringSplitOptions.None);
 						EqMode cusEqMode = device.EqModeList[device.EqModeList.Count - 1];
 						Node node = cusEqMode.listNodes[i];
-						// Entries are "freq,gain,q"; any other field count is ignored, and the
-						// parse uses the current culture both ways.
+						// Entries are "freq,gain,q" with invariant decimals; any other field count
+						// is ignored.
 						if (nodeArray.Length == 3)
 						{
 							node.freq = int.Parse(nodeArray[0]);
-							node.gain = float.Parse(nodeArray[1]);
-							node.q = float.Parse(nodeArray[2]);
+							node.gain = float.Parse(nodeArray[1], CultureInfo.InvariantCulture);
+							node.q = float.Parse(nodeArray[2], CultureInfo.InvariantCulture);
 						}
 					}
 				}
@@ -398,8 +399,8 @@ namespace EarPhone
 				{
 					Node curentNode = currentMode.listNodes[i];
 					Preferences.Set(DeviceController.NodePrefix + i, curentNode.freq + "," +
-						curentNode.gain + "," +
-						curentNode.q);
+						curentNode.gain.ToString(CultureInfo.InvariantCulture) + "," +
+						curentNode.q.ToString(CultureInfo.InvariantCulture));
 				}
 			}
 		}

@@ -511,7 +511,7 @@ namespace EarPhone
 
         public byte GetFirstData()
         {
-            if (mData.Length > 1)
+            if (mData.Length > 0)
             {
                 return mData[0];
             }

@@ -11,7 +11,7 @@ namespace EarPhone.Droid
 {
     /// <summary>
     /// Android audio playback behind IAudioPlayerService. One MediaPlayer is reused across tracks
-    /// until Stop drops it.
+    /// until Stop releases it.
     /// </summary>
     public class AudioPlayerService : IAudioPlayerService
     {
@@ -82,6 +82,7 @@ namespace EarPhone.Droid
                 // The descriptor covers the packaged file, so the offset and length select just
                 // this asset.
                 _mediaPlayer.SetDataSource(assetsDescriptor.FileDescriptor, assetsDescriptor.StartOffset, assetsDescriptor.Length);
+                assetsDescriptor.Close();
             }
             else
             {
@@ -123,6 +124,8 @@ namespace EarPhone.Droid
             if (_mediaPlayer != null)
             {
                 _mediaPlayer?.Stop();
+                _mediaPlayer.Release();
+                audioManager.AbandonAudioFocus(myAudioFocusChangeListener);
                 // The next track builds a new player. Until then, the query methods report 0 or
                 // false.
                 _mediaPlayer = null;

@@ -76,10 +76,16 @@ namespace EarPhone.Droid
 
             // Both link-state broadcasts and adapter on/off broadcasts end in the same
             // BluetoothDisConnected message.
-            BluetoothStateReceiver mReceiver = new BluetoothStateReceiver(this);
+            bluetoothScanResultReceiver = new BluetoothStateReceiver(this);
             IntentFilter intent = new IntentFilter(BluetoothAdapter.ActionConnectionStateChanged);
             intent.AddAction(BluetoothAdapter.ActionStateChanged);//监听蓝牙关闭与打开状态
-            RegisterReceiver(mReceiver, intent);
+            RegisterReceiver(bluetoothScanResultReceiver, intent);
+        }
+
+        protected override void OnDestroy()
+        {
+            UnregisterReceiver(bluetoothScanResultReceiver);
+            base.OnDestroy();
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)

@@ -17,6 +17,8 @@ namespace EarPhone.Droid
 
         public event EventHandler<bool> OKBtnClickListener;
 
+        View.IOnClickListener onclickListener;
+
         public MyDialog(Context context) : base(context)
         {
             this.context = context;
@@ -25,6 +27,7 @@ namespace EarPhone.Droid
         public MyDialog(Context context, View.IOnClickListener onclickListener) : base(context)
         {
             this.context = context;
+            this.onclickListener = onclickListener;
         }
         /// <summary>
         /// The context must be an Activity, because its display width sizes the window.
@@ -43,9 +46,10 @@ namespace EarPhone.Droid
             Button btnOK = FindViewById<Button>(Resource.Id.yesBtn);
             if (btnOK != null)
             {
-                // The current handlers are captured here, so subscribe to OKBtnClickListener
-                // before the dialog is first shown.
-                btnOK.SetOnClickListener(new MyOnclickListener(OKBtnClickListener));
+                // A listener given to the constructor takes the click; otherwise the current
+                // handlers are captured here, so subscribe to OKBtnClickListener before the
+                // dialog is first shown.
+                btnOK.SetOnClickListener(onclickListener ?? new MyOnclickListener(OKBtnClickListener));
             }
             // Changed attributes take effect only when assigned back to the window.
             dialogWindow.Attributes = p;

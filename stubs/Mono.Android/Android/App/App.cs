@@ -80,9 +80,14 @@ namespace Android.App
         {
         }
 
+        protected virtual void OnDestroy()
+        {
+        }
+
         public virtual void Finish()
         {
             stack.Remove(this);
+            OnDestroy();
             if (stack.Count == 0 && starting == 0)
             {
                 StandIn.Phone.Print("[phone] the app has closed");

@@ -36,6 +36,14 @@ namespace Android.Content
             return null;
         }
 
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (receivers)
+            {
+                receivers.RemoveAll(r => r.Key == receiver);
+            }
+        }
+
         public virtual void SendBroadcast(Intent intent)
         {
             List<BroadcastReceiver> targets;
@@ -284,6 +292,11 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; internal set; }
         public long StartOffset => 0;
         public long Length { get; internal set; }
+
+        /// <summary>The stand-in holds a path only, so there is no handle to close.</summary>
+        public void Close()
+        {
+        }
     }
 
     public class AssetManager : Java.Lang.Object

@@ -142,6 +142,11 @@ namespace Android.Media
             return AudioFocusRequest.Granted;
         }
 
+        public AudioFocusRequest AbandonAudioFocus(IOnAudioFocusChangeListener l)
+        {
+            return AudioFocusRequest.Granted;
+        }
+
         public interface IOnAudioFocusChangeListener
         {
             void OnAudioFocusChange(AudioFocus focusChange);
@@ -239,6 +244,11 @@ namespace Android.Media
             path = null;
             duration = 0;
             startPosition = 0;
+        }
+
+        public void Release()
+        {
+            Reset();
         }
 
         public interface IOnCompletionListener

@@ -44,13 +44,16 @@ namespace Net.Galvonix.AudioVisualizer
 
         async Task ReadAudioAsync()
         {
-            while (keepRecording)
+            // The loop keeps to the recorder it started with and ends once a later Start has
+            // replaced it, so each recorder is stopped and released by its own loop.
+            AudioRecord recorder = audioRecord;
+            while (keepRecording && recorder == audioRecord)
             {
                 try
                 {
                     // The same buffer is reused and handed to handlers on every pass, and the read
                     // count is not used, so handlers always receive the whole array.
-                    var read = await audioRecord.ReadAsync(audioBuffer, 0, audioBuffer.Length);
+                    var read = await recorder.ReadAsync(audioBuffer, 0, audioBuffer.Length);
                     AudioDataCaptured?.Invoke(this, audioBuffer);
                 }
                 catch (Java.Lang.Exception ex)
@@ -59,9 +62,12 @@ namespace Net.Galvonix.AudioVisualizer
                     break;
                 }
             }
-            audioRecord.Stop();
-            audioRecord.Release();
-            IsRecording = false;
+            recorder.Stop();
+            recorder.Release();
+            if (recorder == audioRecord)
+            {
+                IsRecording = false;
+            }
         }
 
         protected async Task StartRecorderAsync()
