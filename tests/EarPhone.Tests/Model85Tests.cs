@@ -43,6 +43,10 @@ namespace EarPhone.Tests
                 phone.Send("tap anc_indoor.png");
                 phone.WaitFor("stored status: env 3, amp 7/7, anc 5/5");
                 Assert.Contains("Label \"Indoor\"", phone.Show());
+                // A tap while the write of the one before is pending still reaches the headset.
+                phone.Send("tap anc_outdoor.png");
+                phone.Send("tap anc_comm.png");
+                phone.WaitFor("stored status: env 1");
             }
         }
 
@@ -79,17 +83,28 @@ namespace EarPhone.Tests
                 phone.Send("tap Custom");
                 phone.WaitFor("stored node 05: frequency 8000, gain 0, q 6144");
                 // Node 3 (500 Hz, 0 dB) sits at log10(500 / 20) / 3 of the width, on the centre line;
-                // focused, its right Q handle lies 94.5 to the right and 64.4 below.
+                // focused, its right Q handle (for Q 1.5) lies 93.8 to the right and 63.7 below.
                 phone.Send("touch canvasViewCustom down 167.7 130");
                 phone.Send("touch canvasViewCustom up 167.7 130");
                 phone.WaitFor("stored node 03");
                 phone.Send("wait 300");
-                phone.Send("touch canvasViewCustom down 262.2 194.4");
-                phone.Send("touch canvasViewCustom move 300 194.4");
-                phone.Send("touch canvasViewCustom up 300 194.4");
+                phone.Send("touch canvasViewCustom down 261.5 193.7");
+                phone.Send("touch canvasViewCustom move 300 193.7");
+                phone.Send("touch canvasViewCustom up 300 193.7");
+                // 38.5 to the right widens the circle by a quarter of that in pixels: Q 0.33.
                 var q = int.Parse(Regex.Match(phone.WaitFor("stored node 03"), "q (\\d+)").Groups[1].Value) / 4096.0;
-                Assert.InRange(q, 0.25, 1.4);
+                Assert.InRange(q, 0.32, 0.34);
                 Assert.Contains("#q \"Q:" + q.ToString("0.00") + "\"", phone.Show());
+                // The handle moved as far as the circle grew; a slow drag of 6 back in ten steps: Q 0.44.
+                phone.Send("wait 300");
+                phone.Send("touch canvasViewCustom down 271.1 203.3");
+                for (int i = 1; i <= 10; i++)
+                {
+                    phone.Send("touch canvasViewCustom move " + (271.1 - 0.6 * i).ToString("0.0") + " 203.3");
+                }
+                phone.Send("touch canvasViewCustom up 265.1 203.3");
+                q = int.Parse(Regex.Match(phone.WaitFor("stored node 03"), "q (\\d+)").Groups[1].Value) / 4096.0;
+                Assert.InRange(q, 0.43, 0.45);
                 phone.Send("wait 300");
                 phone.Send("touch canvasViewCustom down 167.7 130");
                 phone.Send("touch canvasViewCustom move 167.7 100");

@@ -64,7 +64,7 @@ namespace EarPhone
 			// Clear the canvas
 			canvas.Clear();
 
-			SKPaint paint = new SKPaint
+			using SKPaint paint = new SKPaint
 			{
 				Style = SKPaintStyle.Stroke,
 				IsAntialias = true,
@@ -107,10 +107,9 @@ namespace EarPhone
 
 			Point p = args.Location;
 			Console.WriteLine("Touch At: " + p.X);
-			// This logging dereferences the canvas view before the null check below.
-			Console.WriteLine("Touch At Y :" + ((float)(p.Y / this.canvasViewEnvirSlider.Height) * canvasViewEnvirSlider.CanvasSize.Height));
 			if(canvasViewEnvirSlider != null)
             {
+				Console.WriteLine("Touch At Y :" + ((float)(p.Y / this.canvasViewEnvirSlider.Height) * canvasViewEnvirSlider.CanvasSize.Height));
 				// Touch X is in view units, so it is divided by the view width, not the canvas
 				// pixel width.
 				Position = (float)(p.X / this.canvasViewEnvirSlider.Width);

@@ -66,18 +66,25 @@ namespace EarPhone
         async void SyncDeviceStatus(float ancValue) {
             App.device.AncValue = ancValue;
             App.device.ResetAncMode();
-            // While a write is awaiting, further changes only update App.device. The next write
-            // that starts sends whatever value is stored then, so a change made during a write is
-            // sent only when a later change triggers one.
+            // While a write is awaiting, further changes only update App.device. The pending
+            // write sends the stored value again when it changed meanwhile, so the newest mode
+            // reaches the headset.
             if (isDeviceBusy) {
                 return;
             }
             
-            // The flag is set and cleared on the UI thread around the await. If WriteStatus
-            // throws, the flag stays true and later calls never write again.
+            // The flag is set and cleared on the UI thread around the await, and cleared even
+            // if WriteStatus throws.
             isDeviceBusy = true;
-            await App.deviceController.WriteStatus ();
-            isDeviceBusy = false;
+            try {
+                float sentValue;
+                do {
+                    sentValue = App.device.AncValue;
+                    await App.deviceController.WriteStatus ();
+                } while (sentValue != App.device.AncValue);
+            } finally {
+                isDeviceBusy = false;
+            }
         }
 
         void UpdateAnimationParams (float ancValue)
@@ -253,7 +260,7 @@ namespace EarPhone
             // 先把画布清空（方便动态刷新）
             canvas.Clear();
 
-            SKPaint staticLinePaint = new SKPaint
+            using SKPaint staticLinePaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 IsAntialias = true,
@@ -262,14 +269,15 @@ namespace EarPhone
                 StrokeCap = SKStrokeCap.Round
             };
 
-            SKPaint liveLinePaint = new SKPaint
+            using SKPathEffect dashEffect = SKPathEffect.CreateDash(new float[] { 0, 10 }, 10);
+            using SKPaint liveLinePaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 IsAntialias = true,
                 Color = SKColor.Parse("#FFFFFF"),
                 StrokeWidth = DensityUtils.dp2px(1),
                 StrokeCap = SKStrokeCap.Round,
-                PathEffect = SKPathEffect.CreateDash(new float[] { 0, 10 }, 10)
+                PathEffect = dashEffect
             };
 
             // 外圆虚线

@@ -29,11 +29,12 @@ namespace EarPhone
         private int curFocusBallIndex = -1;     //-1 mean no focus |0 - 4 mean ball index in list
 
         /// <summary>
-        /// Default control-circle radius for the default Q: ratio (1.5 - 1) / 7 * 0.5 ≈ 0.036, plus
-        /// half of the span between the minimum radius and controlLineLength, plus the minimum
-        /// radius. Reset and first focus use it whenever a ball has no radius yet.
+        /// Default control-circle radius for the default Q: its ratioQ (1.5 - 1) / 7 * 0.5 + 0.5 ≈
+        /// 0.536, taken from 1 as touchMove does (≈ 0.464), times the span between the minimum
+        /// radius and controlLineLength, plus the minimum radius. Reset and first focus use it
+        /// whenever a ball has no radius yet.
         /// </summary>
-        public float defaltBigCircleRadius = (MainPageThree.defaltQ - 1) / 7 * 0.5f + 0.5f * (CustomStyleBall.controlLineLength - CustomStyleBall.bigCircleMinRadius) + CustomStyleBall.bigCircleMinRadius;
+        public float defaltBigCircleRadius = (0.5f - (MainPageThree.defaltQ - 1) / 7 * 0.5f) * (CustomStyleBall.controlLineLength - CustomStyleBall.bigCircleMinRadius) + CustomStyleBall.bigCircleMinRadius;
 
         public event EventHandler<bool> CustomModeCanvasFocusChange
         {
@@ -136,8 +137,9 @@ namespace EarPhone
             resourceBitmapPoint = await ImageUtils.BitmapFromNativeFile("eq_point.png");
             resourceBitmapArrow = await ImageUtils.BitmapFromNativeFile("eq_up.png");
             // The reversed arrow is derived from the up arrow, so it is only set after that load
-            // completes.
+            // completes. The custom canvas skips painting until then, so it is repainted now.
             resourceBitmapArrowReverse = ImageUtils.RotateBitmapUpsideDown(resourceBitmapArrow);
+            canvasViewCustom.InvalidateSurface();
         }
 
         void OnClickReset(object sender, EventArgs e)
@@ -167,6 +169,7 @@ namespace EarPhone
             }
 
             curFocusBallIndex = -1;
+            mCustomModeCanvasFocusChange?.Invoke(this, false);
             ShowParameters(false);
             canvasViewCustom.InvalidateSurface();
 
@@ -424,6 +427,12 @@ namespace EarPhone
             // A canvas that has not been laid out yet is skipped, so the stored sizes are not set
             // from it.
             if (canvasWidth <= 3)
+            {
+                return;
+            }
+
+            // The bitmaps load without being awaited; the last one set is the reversed arrow.
+            if (resourceBitmapArrowReverse == null)
             {
                 return;
             }
@@ -748,10 +757,10 @@ namespace EarPhone
             {
                 if (lastTouchPointX != curX)
                 {
-                    // Four pixels of horizontal drag change the radius by one. lastTouchPointX
-                    // only advances after moves of more than 3 px, so small jitters accumulate
-                    // against the same reference point instead of being lost.
+                    // Four pixels of horizontal drag change the radius by one. The reference
+                    // advances to each event's X, so every move adds only its own offset.
                     var getQ = (curX - lastTouchPointX) / 4;
+                    lastTouchPointX = curX;
 
                     if (curFocusBall.isCanExpandLeft)
                     {

@@ -40,8 +40,8 @@ namespace EarPhone
 
         /// <summary>
         /// Always stores the new value on the device object, but starts a write only when none is
-        /// pending. A value set during a pending write is sent by the next write, for example the
-        /// one made when the drag ends.
+        /// pending. A value set during a pending write is sent by that write once it is done, so
+        /// the last level of a drag reaches the device.
         /// </summary>
         async void SyncDeviceStatus(float ampValue)
         {
@@ -51,8 +51,19 @@ namespace EarPhone
                 return;
             }
             isDeviceBusy = true;
-            await App.deviceController.WriteStatus();
-            isDeviceBusy = false;
+            try
+            {
+                float sentValue;
+                do
+                {
+                    sentValue = App.device.AmpValue;
+                    await App.deviceController.WriteStatus();
+                } while (sentValue != App.device.AmpValue);
+            }
+            finally
+            {
+                isDeviceBusy = false;
+            }
         }
 
         private const int MaxCircleCount = 28;

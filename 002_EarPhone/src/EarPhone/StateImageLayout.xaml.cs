@@ -31,8 +31,8 @@ namespace EarPhone
 
         bool isSelected;
         /// <summary>
-        /// Setting this always refreshes both image properties. NameColor is refreshed only when
-        /// the name is shown.
+        /// Setting this always refreshes both image properties. NameColor is refreshed here only
+        /// when the name is shown; showing the name refreshes it too.
         /// </summary>
         public bool IsSelected//自身是否为选中状态
         {
@@ -113,6 +113,7 @@ namespace EarPhone
                 {
                     isShowName = value;
                     OnPropertyChanged(nameof(IsShowName));
+                    OnPropertyChanged(nameof(NameColor));
                 }
             }
         }
