@@ -81,10 +81,6 @@ namespace EarPhone
 
         private void getRecordingPermission()
         {
-            // Subscribed once per MainPage instance and never removed.
-            ZalleNor.Permissions.PermissionManager.PermissionGranted += OnPermissionGranted;
-            ZalleNor.Permissions.PermissionManager.PermissionRejected += OnPermissionRejected;
-
             if (ZalleNor.Permissions.PermissionManager.CheckPermission(ZalleNor.Permissions.CrossPermission.Recording))
             {
                 mainPageOne?.StartRecording();
@@ -124,6 +120,10 @@ namespace EarPhone
         {
             base.OnAppearing();
             App.MoveToBackgroundOnHardwareBack = true;
+            // Subscribed while the page is shown, so a MainPage left behind does not answer
+            // permission results.
+            ZalleNor.Permissions.PermissionManager.PermissionGranted += OnPermissionGranted;
+            ZalleNor.Permissions.PermissionManager.PermissionRejected += OnPermissionRejected;
             // SelectedPageIndex is never assigned in this class, so this test relies on a XAML
             // binding or is always true.
             if (context.SelectedPageIndex == 0)
@@ -165,6 +165,8 @@ namespace EarPhone
         protected override void OnDisappearing()
         {
             App.MoveToBackgroundOnHardwareBack = false;
+            ZalleNor.Permissions.PermissionManager.PermissionGranted -= OnPermissionGranted;
+            ZalleNor.Permissions.PermissionManager.PermissionRejected -= OnPermissionRejected;
             if (mainPageOne != null)
             {
                 mainPageOne.IsRefresh = false;
