@@ -69,7 +69,7 @@ namespace Headset
 
         private const byte UPGRADE_PROTOCOL_VERSION = 1;
         private static readonly int BATTERY_MILLIVOLTS = 4000;
-        private const int DATA_BYTES_PER_REQUEST = 250;
+        private const int DATA_BYTES_PER_REQUEST = 240;
         private const int REBOOT_DROP_DELAY_MS = 300;
         private const int DATA_CHUNK_WRITE_MS = 60;
         private const int REBOOT_OFF_MS = 3000;

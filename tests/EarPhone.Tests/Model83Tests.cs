@@ -39,6 +39,10 @@ namespace EarPhone.Tests
             using (var phone = PhoneSession.ConnectModel83("--headset", PhoneSession.Headset83))
             {
                 phone.Send("tap Firmware update");
+                phone.WaitFor("[page] UpdatePage83");
+                phone.Send("tap backImg");
+                phone.WaitFor("[page] MainPage83");
+                phone.Send("tap Firmware update");
                 Assert.Contains("Current firmware version: V1.0", phone.ShowUntil("UpdatePage83"));
                 phone.Send("tap Upgrade firmware");
                 phone.WaitFor("request FF 01 00 00 00 0A 06 40");

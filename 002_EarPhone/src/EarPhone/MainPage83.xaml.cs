@@ -207,11 +207,13 @@ namespace EarPhone
                  }
              });
 
-            // This handler has no IsStartUpdating check and disconnects even while an update is
-            // running.
+            // Like the other paths, this one ignores a disconnect while an update is running.
             MessagingCenter.Subscribe<IBluetooth>(this, "BluetoothDisConnected", bluetooth =>
             {
-
+                if (App.IsStartUpdating)
+                {
+                    return;
+                }
                 if (App.bluetooth != null)
                 {
                     App.bluetooth.DisconnectDevice();

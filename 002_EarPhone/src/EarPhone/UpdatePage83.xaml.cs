@@ -79,7 +79,6 @@ namespace EarPhone
             InitializeComponent();
             BindingContext = this;
             mGaiaLink = new GaiaLink();
-            App.DeviceUpdateDataReceived += ParseReceivedUpdateData;
             // The stored firmware version is shown plus one, so a stored 0 reads as "V1.0". The
             // same plus-one is used when the update button decides whether an update is due.
             Version = AppResources.CurFirmwareVersion + ": V" + (App.device.FirmwareVersion.version + 1) + ".0";
@@ -89,6 +88,7 @@ namespace EarPhone
         {
             base.OnAppearing();
             App.IsUpdate = true;
+            App.DeviceUpdateDataReceived += ParseReceivedUpdateData;
             App.bluetooth.DeviceReady += OnDeviceReady;
         }
 
@@ -98,6 +98,7 @@ namespace EarPhone
             ScreenLock.RequestRelease();
             App.IsUpdate = false;
             App.IsStartUpdating = false;
+            App.DeviceUpdateDataReceived -= ParseReceivedUpdateData;
             App.bluetooth.DeviceReady -= OnDeviceReady;
         }
 
@@ -271,10 +272,13 @@ namespace EarPhone
                     }
                 case OpCodes.UPDATE_ABORT_CFM:
                     // Error 0x0081 sets isOnlyAborting. In that case the abort confirmation starts
-                    // a fresh sync instead of closing the session.
+                    // a fresh sync instead of closing the session, and the session counts as
+                    // running again.
                     if (isOnlyAborting)
                     {
                         Console.WriteLine("received UPDATE_ABORT_CFM");
+                        isUpdating = true;
+                        App.IsStartUpdating = true;
                         DoUpdate();
                         isOnlyAborting = false;
                     }
@@ -730,10 +734,10 @@ namespace EarPhone
                 {
                     startOffset += updateOffset;
                 }
-                // The chunk buffer is always attemptedLength long, even for the last chunk. When
-                // fewer bytes are left, the copy length goes past the end of the file.
+                // The last chunk holds only the bytes left in the file, which may be fewer than
+                // attemptedLength.
                 var lastPacket = ((file.Length - startOffset) <= attemptedLength);
-                byte[] fileContent = new byte[attemptedLength];
+                byte[] fileContent = new byte[lastPacket ? file.Length - startOffset : attemptedLength];
                 Utils.PutArrayField(file, startOffset, fileContent, 0, fileContent.Length, false);
                 sendData(lastPacket, fileContent);
                 if (lastPacket)
@@ -793,7 +797,6 @@ namespace EarPhone
                             break;
                         case ResumePoints.VALIDATION:
                             sendValidationDoneReq();
-                            sendStartDataReq();
                             break;
                         case ResumePoints.DATA_TRANSFER:
                         default:
@@ -805,6 +808,7 @@ namespace EarPhone
                         && mStartAttempts < START_ATTEMPTS_MAX)
                 {
                     mStartAttempts++;
+                    SendStartReq();
                 }
                 else
                 {

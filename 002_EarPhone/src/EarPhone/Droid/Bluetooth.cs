@@ -267,7 +267,8 @@ namespace EarPhone.Droid
 
 
             LogUtility.WriteLineWithTime("bluetooth recv data: length=" + length.ToString() + ", content=" + Net.Galvonix.CSL.CSLUtility.ToHexString(buffer, 0, length, " "));
-                // Copy offsets are relative to this buffer only, so they restart at each call.
+                // Counts, for the log, the frame bytes completed in this buffer, so it restarts at
+                // each call.
                 lastPacketIndex = 0;
                 for (int i = 0; i < length; i++)
                 {
@@ -292,13 +293,12 @@ namespace EarPhone.Droid
 
                         if (packet_length == expected)
                         {
-                            LogUtility.WriteLineWithTime("bluetooth recv data: length=" + this.packet_length.ToString() + ", content=" + Net.Galvonix.CSL.CSLUtility.ToHexString(buffer, this.lastPacketIndex, this.packet_length, " "));
+                            LogUtility.WriteLineWithTime("bluetooth recv data: length=" + this.packet_length.ToString() + ", content=" + Net.Galvonix.CSL.CSLUtility.ToHexString(packet, 0, this.packet_length, " "));
 
                             var data = new byte[packet_length];
-                            // This copy reads from the current buffer at lastPacketIndex, so it
-                            // holds the frame's bytes only when the whole frame, starting at that
-                            // index, arrived in this one read.
-                            Array.Copy(buffer, lastPacketIndex, data, 0, packet_length);
+                            // The frame is copied from packet, where it was built, so a frame split
+                            // across reads or preceded by other bytes comes out whole.
+                            Array.Copy(packet, 0, data, 0, packet_length);
 
                             lastPacketIndex += packet_length;
                             Console.WriteLine("lastPacketIndex " + lastPacketIndex);
@@ -309,10 +309,11 @@ namespace EarPhone.Droid
                         }
                     }
 
-                    // If we're scanning and just saw the start of a packet, build the first byte
-                    // of what we've received so far from the next tick
+                    // If we're scanning and just saw the start of a packet, store it as the first
+                    // byte and build the rest from the next tick
                     else if (buffer[i] == 0xFF)
                     {
+                        packet[0] = buffer[i];
                         packet_length = 1;
                     }
                     
