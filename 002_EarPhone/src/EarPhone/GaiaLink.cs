@@ -20,8 +20,8 @@ namespace EarPhone
 
         /// <summary>
         /// Builds a Gaia frame and sends it to the device. A null frame is reported as an ERROR
-        /// message and nothing is sent. Every successful send also posts a readable hex trace
-        /// through MessagingCenter.
+        /// message and nothing is sent. Every built frame also posts a readable hex trace through
+        /// MessagingCenter before it is sent, and a failed send is reported as an ERROR message.
         /// </summary>
         public void SendCommand(int vendorId, int commandId, byte[] payload, int payloadLength)
         {
@@ -42,7 +42,6 @@ namespace EarPhone
             }
             Console.WriteLine("SendCommand:" + message);
             MessagingCenter.Send<GaiaLink>(this, message);
-            // Not awaited, so a send failure never reaches the caller.
             SendCommandData(frame, commandId);
         }
 
@@ -62,10 +61,14 @@ namespace EarPhone
             SendCommandData(frame, commandId);
         }
 
-        private async Task SendCommandData(byte[] data, int commandId)
+        private void SendCommandData(byte[] data, int commandId)
         {
             Console.WriteLine("send command 0x" + Gaia.Hexw(commandId));
-            App.bluetooth.SendDataToDevice(data);
+            if (!App.bluetooth.SendDataToDevice(data))
+            {
+                Console.WriteLine("sendCommand error:sending failed");
+                MessagingCenter.Send<GaiaLink>(this, Message.ERROR.ToString());
+            }
         }
 
         public void SendCommand(int vendorId, int commandId, byte[] payload)

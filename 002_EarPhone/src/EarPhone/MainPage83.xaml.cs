@@ -481,8 +481,8 @@ namespace EarPhone
 
         /// <summary>
         /// Stores the requested mode before the busy check, so a tap made while a write is in
-        /// flight still updates CurEnvMode. That tap sends nothing of its own; the pending
-        /// WriteStatus may or may not include it, depending on when it reads the mode.
+        /// flight still updates CurEnvMode. That tap sends nothing of its own; when the pending
+        /// write ends with another mode stored, that mode is written next.
         /// </summary>
         private async void SyncDeviceStatus(EnvMode envMode)
         {
@@ -496,6 +496,10 @@ namespace EarPhone
             isDeviceBusy = true;
             await App.deviceController.WriteStatus();
             isDeviceBusy = false;
+            if (App.device.CurEnvMode != envMode)
+            {
+                SyncDeviceStatus(App.device.CurEnvMode);
+            }
         }
 
         protected override void OnDisappearing()

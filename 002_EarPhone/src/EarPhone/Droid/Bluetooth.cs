@@ -121,10 +121,16 @@ namespace EarPhone.Droid
 
         /// <summary>
         /// Runs on its own thread from OnDeviceBonded, and socket.Connect blocks until it succeeds
-        /// or fails. Any earlier streams are closed first so that stale handles are not reused.
+        /// or fails. Any earlier socket and streams are closed first so that stale handles are not
+        /// reused.
         /// </summary>
         public void connect()
         {  
+            if (socket != null)
+            {
+                socket.Close();
+            }
+
             if (inputStream != null)
             {
                 inputStream.Close();
@@ -143,13 +149,14 @@ namespace EarPhone.Droid
 
             try
             {
-                // On failure only DeviceConnectFailed is raised; there is no retry, and the socket
-                // just created is not closed here.
+                // On failure the socket just created is closed and DeviceConnectFailed is raised;
+                // there is no retry.
                 socket.Connect(); 
             }
             catch
             {
                 System.Console.WriteLine("bluetooth socket connect fail");
+                socket.Close();
 
                 DeviceConnectFailed?.Invoke(this, new BluetoothDeviceEventArgs(CurDevice.Address));
                 isConnected = false;
