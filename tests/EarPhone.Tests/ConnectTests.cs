@@ -92,22 +92,7 @@ namespace EarPhone.Tests
         }
 
         [Fact]
-        public void ScanStreamSplitsTwoFramesOfOneRead()
-        {
-            StandIn.Phone.AppDir = AppContext.BaseDirectory;
-            EarPhone.Droid.Bluetooth.Init(new Android.App.Activity());
-            var bluetooth = new EarPhone.Droid.Bluetooth { CurDevice = Android.Bluetooth.BluetoothAdapter.DefaultAdapter.GetRemoteDevice("00:11:22:33:44:55") };
-            var frames = new List<byte[]>();
-            bluetooth.DeviceDataReceived += (s, e) => frames.Add(e.Data);
-            var read = new byte[] { 0xFF, 0x01, 0x00, 0x01, 0x00, 0x0A, 0x86, 0x40, 0x00, 0xFF, 0x01, 0x01, 0x00, 0x00, 0x0A, 0xC0, 0x01, 0x75 };
-            typeof(EarPhone.Droid.Bluetooth).GetMethod("scanStream", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bluetooth, new object[] { read, read.Length });
-            Assert.Equal(2, frames.Count);
-            Assert.Equal(read[..9], frames[0]);
-            Assert.Equal(read[9..], frames[1]);
-        }
-
-        [Fact]
-        public void ScanStreamJoinsAFrameSplitAcrossTwoReads()
+        public void ScanStreamSplitsTwoFramesOfOneReadAndJoinsAFrameSplitAcrossTwoReads()
         {
             StandIn.Phone.AppDir = AppContext.BaseDirectory;
             EarPhone.Droid.Bluetooth.Init(new Android.App.Activity());
@@ -115,12 +100,19 @@ namespace EarPhone.Tests
             var frames = new List<byte[]>();
             bluetooth.DeviceDataReceived += (s, e) => frames.Add(e.Data);
             var scanStream = typeof(EarPhone.Droid.Bluetooth).GetMethod("scanStream", BindingFlags.Instance | BindingFlags.NonPublic);
+            var read = new byte[] { 0xFF, 0x01, 0x00, 0x01, 0x00, 0x0A, 0x86, 0x40, 0x00, 0xFF, 0x01, 0x01, 0x00, 0x00, 0x0A, 0xC0, 0x01, 0x75 };
+            scanStream.Invoke(bluetooth, new object[] { read, read.Length });
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(read[..9], frames[0]);
+            Assert.Equal(read[9..], frames[1]);
+
+            // A stray byte, then a frame whose end comes in the next read.
             var first = new byte[] { 0x00, 0xFF, 0x01, 0x00, 0x01 };
             var second = new byte[] { 0x00, 0x0A, 0x86, 0x40, 0x00 };
             scanStream.Invoke(bluetooth, new object[] { first, first.Length });
             scanStream.Invoke(bluetooth, new object[] { second, second.Length });
-            Assert.Single(frames);
-            Assert.Equal(new byte[] { 0xFF, 0x01, 0x00, 0x01, 0x00, 0x0A, 0x86, 0x40, 0x00 }, frames[0]);
+            Assert.Equal(3, frames.Count);
+            Assert.Equal(read[..9], frames[2]);
         }
     }
 }
