@@ -60,6 +60,18 @@ namespace EarPhone.Tests
                 phone.Send("headset " + PhoneSession.Headset83 + " off");
                 phone.WaitFor("[toast] The headphones were disconnected.");
                 Assert.DoesNotContain("MainPage83", phone.ShowUntil("SelectDevicePage"));
+                // A main page closed with the first link tells nothing of the second one's drop.
+                phone.Send("wait 500");
+                phone.Show();
+                int toasts = phone.Output.Split("[toast] The headphones").Length - 1;
+                phone.Send("headset " + PhoneSession.Headset83 + " on");
+                phone.Send("tap AW-83");
+                phone.WaitFor("[page] MainPage83");
+                phone.Send("headset " + PhoneSession.Headset83 + " off");
+                phone.ShowUntil("SelectDevicePage");
+                phone.Send("wait 500");
+                phone.Show();
+                Assert.Equal(2 * toasts, phone.Output.Split("[toast] The headphones").Length - 1);
             }
         }
 

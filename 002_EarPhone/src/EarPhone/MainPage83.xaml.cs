@@ -237,7 +237,19 @@ namespace EarPhone
             {
                 await this.Navigation.PopModalAsync();
             }
+            StopListening();
             ShowToast(AppResources.ConnectionDropped);
+        }
+
+        /// <summary>
+        /// Drops this page's disconnect handlers once it has closed, so a closed page does not
+        /// answer the disconnects of a later connection.
+        /// </summary>
+        private void StopListening()
+        {
+            App.bluetooth.DeviceDisconnected -= OnDeviceDisconnected;
+            MessagingCenter.Unsubscribe<IActivityUtil>(this, "BluetoothDisConnected");
+            MessagingCenter.Unsubscribe<IBluetooth>(this, "BluetoothDisConnected");
         }
 
         private void ShowToast(String text)
@@ -278,6 +290,7 @@ namespace EarPhone
 
         private void OnClickBack(object sender, EventArgs e)
         {
+            StopListening();
             Navigation.PopModalAsync();
         }
 
@@ -491,11 +504,17 @@ namespace EarPhone
             {
                 return;
             }
-            // isDeviceBusy keeps at most one WriteStatus in flight. If WriteStatus throws, the
-            // flag stays true and later mode changes are never sent.
+            // isDeviceBusy keeps at most one WriteStatus in flight, and is cleared even if
+            // WriteStatus throws.
             isDeviceBusy = true;
-            await App.deviceController.WriteStatus();
-            isDeviceBusy = false;
+            try
+            {
+                await App.deviceController.WriteStatus();
+            }
+            finally
+            {
+                isDeviceBusy = false;
+            }
             if (App.device.CurEnvMode != envMode)
             {
                 SyncDeviceStatus(App.device.CurEnvMode);
