@@ -129,8 +129,7 @@ namespace EarPhone
             bitmapList = new List<SKBitmap>();
             InitializeComponent();
             BindingContext = this;
-            // When the slider drag ends (false), one more write is made, so a value skipped while
-            // a write was busy still reaches the device.
+            // When the slider drag ends (false), one more write of the stored level is made.
             slider.ScrollStatusChanged += (sender, e) =>
             {
                 EnvirSliderScrollStatusChanged?.Invoke(this, e);
