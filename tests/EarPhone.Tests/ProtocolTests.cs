@@ -35,7 +35,7 @@ namespace EarPhone.Tests
             Assert.Equal(0x5634, Utils.ExtractIntField(bytes, 1, 2, true));
             Assert.Equal(0, Utils.ExtractIntField(bytes, 0, 5, false));
             var target = new byte[4];
-            Utils.putArrayField(bytes, 0, target, 1, 3, true);
+            Utils.PutArrayField(bytes, 0, target, 1, 3, true);
             Assert.Equal(new byte[] { 0, 0x56, 0x34, 0x12 }, target);
         }
 

@@ -300,7 +300,7 @@ namespace EarPhone
         /// <param name="targetOffset">Start offset in target array.</param>
         /// <param name="length">Length of the source array.</param>
         /// <param name="reverse">Boolean to know if must reverse the order or not.</param>
-        public static void putArrayField(byte[] source, int sourceOffset, byte[] target, int targetOffset, int length, bool reverse)
+        public static void PutArrayField(byte[] source, int sourceOffset, byte[] target, int targetOffset, int length, bool reverse)
         {
 
             // In a reversed copy, source[sourceOffset] lands at target[targetOffset + length - 1].
@@ -347,28 +347,6 @@ namespace EarPhone
             }
 
             return formattedString;
-        }
-        /// <summary>
-        /// Same behaviour as putArrayField; VMUPacket.getBytes uses this one.
-        /// </summary>
-        public static void PutArrayField(byte[] source, int sourceOffset, byte[] target, int targetOffset, int length, bool reverse)
-        {
-
-            if (reverse)
-            {
-                int j = sourceOffset + length - 1;
-
-                for (int i = targetOffset; i < targetOffset + length; i++)
-                {
-                    target[i] = source[j];
-                    j--;
-                }
-            }
-            else
-            {
-                Array.Copy(source, sourceOffset, target, targetOffset, length);
-            }
-
         }
 
         /// <summary>

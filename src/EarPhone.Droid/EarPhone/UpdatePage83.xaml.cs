@@ -219,7 +219,7 @@ namespace EarPhone
             {
                 wasLastPacket = false;
                 setResumePoint(ResumePoints.VALIDATION);
-                sendValidationDoneReq();
+                SendValidationDoneReq();
             }
             else if (hasToDisconnect)
             {
@@ -764,7 +764,7 @@ namespace EarPhone
             byte[] packetData = new byte[data.Length + 1];
             // The first data byte tells the device whether more chunks will follow.
             packetData[0] = lastPacket ? OpCodes.UPDATE_DATA_LAST_PACKET : OpCodes.UPDATE_DATA_NOT_LAST_PACKET;
-            Utils.putArrayField(data, 0, packetData, 1, data.Length, false);
+            Utils.PutArrayField(data, 0, packetData, 1, data.Length, false);
             VMUPacket packet = new VMUPacket(OpCodes.UPDATE_DATA, packetData.Length, packetData);
             byte[] payload = packet.getBytes();
             mGaiaLink.SendCommand(Gaia.VENDOR_CSR, Gaia.COMMAND_VM_UPGRADE_CONTROL, payload);
@@ -796,7 +796,7 @@ namespace EarPhone
                             sendInProgressRes();
                             break;
                         case ResumePoints.VALIDATION:
-                            sendValidationDoneReq();
+                            SendValidationDoneReq();
                             break;
                         case ResumePoints.DATA_TRANSFER:
                         default:
@@ -867,14 +867,6 @@ namespace EarPhone
             byte[] payload = packet.getBytes();
             mGaiaLink.SendCommand(Gaia.VENDOR_CSR, Gaia.COMMAND_VM_UPGRADE_CONTROL, payload);
             Console.WriteLine("send UPDATE_IN_PROGRESS_RES: " + Utils.GetStringFromBytes(payload));
-        }
-
-        private void sendValidationDoneReq()
-        {
-            VMUPacket packet = new VMUPacket(OpCodes.UPDATE_IS_VALIDATION_DONE_REQ, 0, null);
-            byte[] payload = packet.getBytes();
-            mGaiaLink.SendCommand(Gaia.VENDOR_CSR, Gaia.COMMAND_VM_UPGRADE_CONTROL, payload);
-            Console.WriteLine("send UPDATE_IS_VALIDATION_DONE_REQ: " + Utils.GetStringFromBytes(payload));
         }
 
         private void sendStartDataReq()
