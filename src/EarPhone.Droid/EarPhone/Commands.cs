@@ -51,7 +51,7 @@ namespace EarPhone
 		public static byte[] WriteNode(int mode, int node, int frequency, int gain, int q)
 		{
 			byte[] data = new byte[]{
-				0x01,
+				(byte)Command.WriteNode,
 				(byte)(mode + node),
 				0x00, 0x00, //hi, lo
 				0x00, 0x00, //gain, 10 * dB, for example: -50 means -5 dB
@@ -69,7 +69,7 @@ namespace EarPhone
 		public static byte[] ReadNode(int mode, int node)
 		{
 			byte[] data = new byte[] {
-				0x02,
+				(byte)Command.ReadNode,
 				(byte)(mode + node), //a byte
 				0x00, 0x00, 0x00, 0x00, 0x00, 0x00
 			};
@@ -98,7 +98,7 @@ namespace EarPhone
 		public static byte[] SelectMode(int mode)
 		{
 			byte[] data = new byte[]{
-				0x03,
+				(byte)Command.SelectMode,
 				(byte)mode, //a byte, mode
 				0x00, 0x00, 0x00, 0x00, 0x00, 0x00
 			};
@@ -109,7 +109,7 @@ namespace EarPhone
 		{
 			byte[] data = new byte[]
             {
-				0x04,
+				(byte)Command.ReadStatus,
 				0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
 			};
 			return PackPayload(data);
@@ -132,7 +132,7 @@ namespace EarPhone
 		public static byte[] WriteStatus(int envMode, int ancLeft, int ancRight, int ampLeft, int ampRight)
 		{
 			byte[] data = new byte[]{
-				0x05,
+				(byte)Command.WriteStatus,
 				0x00,     		       //no eq setting
 				0x00,
 				(byte)envMode, //env mode
@@ -147,7 +147,7 @@ namespace EarPhone
 		public static byte[] CheckConnection()
 		{
 			byte[] data = new byte[] {
-				0x06,
+				(byte)Command.CheckConnection,
 				0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
 			};
 			return PackPayload(data);
@@ -156,7 +156,7 @@ namespace EarPhone
 		public static byte[] SaveChanges()
 		{
 			byte[] data = new byte[] {
-				0x07,
+				(byte)Command.SaveChanges,
 				0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
 			};
 			return PackPayload(data);
@@ -165,7 +165,7 @@ namespace EarPhone
 		public static byte[] ReadSettings()
 		{
 			byte[] data = new byte[] {
-				0x08,
+				(byte)Command.ReadSettings,
 				0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
 			};
 			return PackPayload(data);
@@ -174,7 +174,7 @@ namespace EarPhone
 		public static byte[] ReadFirmwareVersion()
 		{
 			byte[] data = new byte[] {
-				0x0B,
+				(byte)Command.ReadFirmwareVersion,
 				0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
 			};
 			return PackPayload(data);
@@ -205,7 +205,7 @@ namespace EarPhone
 		public static byte[] WriteSettings(byte lightSensor, byte touch, byte autoShutdown, byte alwaysOn)
 		{
 			byte[] data = new byte[]{
-				0x09, //command ID
+				(byte)Command.WriteSettings, //command ID
 			    lightSensor,   //a byte
 			    touch,   //a byte
 			    autoShutdown,   //a byte
@@ -218,7 +218,7 @@ namespace EarPhone
 		public static byte[] FactoryReset()
 		{
 			byte[] data = new byte[]{
-				0x0A, //command ID
+				(byte)Command.FactoryReset, //command ID
 				0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
 			};
 			return PackPayload(data);

@@ -386,8 +386,8 @@ namespace EarPhone
 
         private void OnPermissionGranted(object sender, int e)
         {
-            // The value 1 is taken here as the location permission request made by OnClickConnect.
-            if (e == 1)
+            // Only the location permission request made by OnClickConnect is answered here.
+            if (e == (int)ZalleNor.Permissions.CrossPermission.Location)
             {
                 // 位置权限通过之后开始搜索蓝牙设备
                 App.bluetooth.SearchForDevices();
@@ -396,7 +396,7 @@ namespace EarPhone
 
         private async void OnPermissionRejected(object sender, int e)
         {
-            if (e == 1)
+            if (e == (int)ZalleNor.Permissions.CrossPermission.Location)
             {
                 bool isOK = await DisplayAlert(AppResources.BtNotEnable, AppResources.NeedPermissionTip, AppResources.Setting, AppResources.Cancel);
                 if (isOK)

@@ -28,10 +28,10 @@ namespace EarPhone
 		{
 			// Device modes 0 and 1 map to UI indices 5 and 6; mode 2 and above shift down by 2,
 			// e.g. 4 becomes 2.
-			if (mode < 2)
-				return mode + 5;
+			if (mode < MyDevice.FIRST_SYSTEM_EQ_MODE_ID)
+				return mode + MyDevice.FIRST_CUSTOM_EQ_MODE_INDEX;
 			else
-				return mode - 2;
+				return mode - MyDevice.FIRST_SYSTEM_EQ_MODE_ID;
 		}
 
 		static int NodeIndexFromDevice(int node)
@@ -84,7 +84,7 @@ namespace EarPhone
 		{
 			EqMode mode = this.device.EqModeList[modeIndex];
 			// Exactly five nodes per mode are assumed; the 100 ms pause spaces the commands out.
-			for (int i = 0; i < 5; ++i)
+			for (int i = 0; i < MyDevice.MAX_EQ_NODE_COUNT; ++i)
 			{
 				Node node = mode.listNodes[i];
 				byte[] data = CommandSerializer.ReadNode(mode.id, node.id);
@@ -96,7 +96,7 @@ namespace EarPhone
 		public async Task WriteEqMode(int modeIndex)
 		{
 			EqMode mode = this.device.EqModeList[modeIndex];
-			for (int i = 0; i < 5; ++i)
+			for (int i = 0; i < MyDevice.MAX_EQ_NODE_COUNT; ++i)
 			{
 				Node node = mode.listNodes[i];
 				byte[] data = CommandSerializer.WriteNode(mode.id, node.id, node.freq, GainToDevice(node.gain), QToDevice(node.q));
@@ -373,7 +373,7 @@ namespace EarPhone
 			// nodes are saved instead.
 			if (device.CurEqIndex != device.EqModeList.Count - 1)
 			{
-				for (int i = 0; i < 5; i++)
+				for (int i = 0; i < MyDevice.MAX_EQ_NODE_COUNT; i++)
 				{
 					string nodePref = Preferences.Get(DeviceController.NodePrefix + i, "");
 					if (!string.IsNullOrWhiteSpace(nodePref))
@@ -395,7 +395,7 @@ namespace EarPhone
 			else
 			{
 				EqMode currentMode = device.EqModeList[device.CurEqIndex];
-				for (int i = 0; i < 5; i++)
+				for (int i = 0; i < MyDevice.MAX_EQ_NODE_COUNT; i++)
 				{
 					Node curentNode = currentMode.listNodes[i];
 					Preferences.Set(DeviceController.NodePrefix + i, curentNode.freq + "," +

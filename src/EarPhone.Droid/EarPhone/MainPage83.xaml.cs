@@ -191,7 +191,7 @@ namespace EarPhone
             App.bluetooth.DeviceDisconnected += OnDeviceDisconnected;
 
             // 监听蓝牙连接断开事件
-            MessagingCenter.Subscribe<IActivityUtil>(this, "BluetoothDisConnected", bluetooth =>
+            MessagingCenter.Subscribe<IActivityUtil>(this, App.BluetoothDisConnected, bluetooth =>
              {
                  // A disconnect during a firmware update is ignored here, so the update page is
                  // not closed under it.
@@ -208,7 +208,7 @@ namespace EarPhone
              });
 
             // Like the other paths, this one ignores a disconnect while an update is running.
-            MessagingCenter.Subscribe<IBluetooth>(this, "BluetoothDisConnected", bluetooth =>
+            MessagingCenter.Subscribe<IBluetooth>(this, App.BluetoothDisConnected, bluetooth =>
             {
                 if (App.IsStartUpdating)
                 {
@@ -248,8 +248,8 @@ namespace EarPhone
         private void StopListening()
         {
             App.bluetooth.DeviceDisconnected -= OnDeviceDisconnected;
-            MessagingCenter.Unsubscribe<IActivityUtil>(this, "BluetoothDisConnected");
-            MessagingCenter.Unsubscribe<IBluetooth>(this, "BluetoothDisConnected");
+            MessagingCenter.Unsubscribe<IActivityUtil>(this, App.BluetoothDisConnected);
+            MessagingCenter.Unsubscribe<IBluetooth>(this, App.BluetoothDisConnected);
         }
 
         private void ShowToast(String text)

@@ -76,7 +76,7 @@ namespace EarPhone
         public MainPageThree()
         {
             InitializeComponent();
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < MyDevice.MAX_EQ_NODE_COUNT; i++)
             {
                 this.controlBallList.Add(new CustomStyleBall());
             }
@@ -146,16 +146,15 @@ namespace EarPhone
         {
             App.device.resetCurCustomizeMode();
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < MyDevice.MAX_EQ_NODE_COUNT; i++)
             {
                 CustomStyleBall ball = this.controlBallList[i];
                 ball.isInited = false;
 
                 Node node = App.device.CurEqMode.listNodes[i];
                 node.gain = 0;
-                // Kept equal to defaltQ so the radius assigned below matches the Q written to the
-                // node.
-                node.q = 1.5f;
+                // The default Q, which the radius assigned below matches.
+                node.q = defaltQ;
 
                 // Maps device Q onto a 0..1 ratio in two linear pieces. Q 0.25..1 maps to 0..0.5
                 // and Q 1..8 maps to 0.5..1. For example, Q 1.5 gives 0.5 / 7 * 0.5 + 0.5 ≈ 0.536.
@@ -469,7 +468,7 @@ namespace EarPhone
             // Draw order puts the focused ball last so its curve and controls paint over the
             // others. The list always holds exactly five indices.
             List<int> ballRefreshInitIndex = new List<int>();
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < MyDevice.MAX_EQ_NODE_COUNT; i++)
             {
                 if (i != curFocusBallIndex)
                 {
@@ -487,7 +486,7 @@ namespace EarPhone
             // The same margin is passed to InitControlBall, so custom-mode gain uses less than the
             // full half height.
             float boundary = CustomStyleBall.controlLineLength + CustomStyleBall.connectingLineLength;
-            for (int j = 0; j < 5; j++)
+            for (int j = 0; j < MyDevice.MAX_EQ_NODE_COUNT; j++)
             {
                 int k = ballRefreshInitIndex[j];
 
@@ -637,7 +636,7 @@ namespace EarPhone
                     {
                         //refresh distance
                         int closestIndex = 0;
-                        for (int i = 0; i < 5; i++)
+                        for (int i = 0; i < MyDevice.MAX_EQ_NODE_COUNT; i++)
                         {
                             CustomStyleBall ball = controlBallList[i];
                             ball.distanceFromTouch = DistanceOf(touchPointX, touchPointY, ball.BitmapPointX, ball.BitmapPointY);

@@ -136,7 +136,7 @@ namespace EarPhone
             int commandId = GetIntFromByteArray(data, Gaia.OFFS_COMMAND_ID);
             // The top bit marks an acknowledgement, so it is masked off to compare against the
             // base command ids. The default branch looks at the unmasked bit only for logging.
-            int com = commandId & 0x7FFF;
+            int com = commandId & Gaia.COMMAND_MASK;
             if (length > 0)
             {
                 payload = new byte[length];
@@ -181,14 +181,13 @@ namespace EarPhone
                     }
                     Console.WriteLine("Received \"VM Control\" packet with a " + status + " status.");
                     break;
-                // 0x4003 is handled as the notification command. Its payload carries an event id
-                // followed by the event data.
-                case 0x4003:
+                // The notification command's payload carries an event id followed by the event data.
+                case Gaia.COMMAND_EVENT_NOTIFICATION:
                     Console.WriteLine("Received \"Notification\" packet.");
                     HandleEvent(payload);
                     break;
                 default:
-                    if ((com & 0x8000) != 0)
+                    if ((com & Gaia.ACK_MASK) != 0)
                     {
                         Console.WriteLine("ACK - command: " + com.ToString());
                     }
@@ -433,10 +432,9 @@ namespace EarPhone
 
         private void DoUpdate()
         {
-            // Registers for event 0x12 before syncing, so the VMU replies arrive as notifications
-            // that HandleEvent can parse. DisconnectUpdate sends 0x4002 with the same byte to undo
-            // this.
-            mGaiaLink.SendCommand(Gaia.VENDOR_CSR, Gaia.COMMAND_REGISTER_NOTIFICATION, new byte[] { 0x12 });
+            // Registers for the VMU packet event before syncing, so the VMU replies arrive as
+            // notifications that HandleEvent can parse. DisconnectUpdate cancels it again.
+            mGaiaLink.SendCommand(Gaia.VENDOR_CSR, Gaia.COMMAND_REGISTER_NOTIFICATION, new byte[] { (byte)Gaia.EventId.VMU_PACKET });
             SendSyncReq();
         }
 
@@ -519,11 +517,11 @@ namespace EarPhone
             byte[] result = new byte[1];
             if (process)
             {
-                result[0] = 0x00;
+                result[0] = (byte)OpCodes.UPDATE_TRANSFER_COMPLETE_CONTINUE;
             }
             else
             {
-                result[0] = 0x01;
+                result[0] = (byte)OpCodes.UPDATE_TRANSFER_COMPLETE_ABORT;
             }
 
             VMUPacket packet = new VMUPacket(OpCodes.UPDATE_TRANSFER_COMPLETE_RES, 1, result);
@@ -834,7 +832,7 @@ namespace EarPhone
 
         private void DisconnectUpdate()
         {
-            mGaiaLink.SendCommand(Gaia.VENDOR_CSR, 0x4002, new byte[] { 0x12 });
+            mGaiaLink.SendCommand(Gaia.VENDOR_CSR, Gaia.COMMAND_CANCEL_NOTIFICATION, new byte[] { (byte)Gaia.EventId.VMU_PACKET });
             mGaiaLink.SendCommand(Gaia.VENDOR_CSR, Gaia.COMMAND_VM_UPGRADE_DISCONNECT);
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -862,7 +860,7 @@ namespace EarPhone
         private void sendInProgressRes()
         {
             byte[] data = new byte[1];
-            data[0] = 0x00;
+            data[0] = (byte)OpCodes.UPDATE_IN_PROGRESS_CONTINUE;
             VMUPacket packet = new VMUPacket(OpCodes.UPDATE_IN_PROGRESS_RES, 1, data);
             byte[] payload = packet.getBytes();
             mGaiaLink.SendCommand(Gaia.VENDOR_CSR, Gaia.COMMAND_VM_UPGRADE_CONTROL, payload);

@@ -193,7 +193,7 @@ namespace EarPhone.Droid
         /// Longest frame scanStream will assemble; bytes past this index are ignored until the next
         /// 0xFF start byte.
         /// </summary>
-        const int MAX_PACKET_LENGTH = 270;
+        const int MAX_PACKET_LENGTH = Gaia.MAX_PACKET;
 
         byte[] packet = new byte[MAX_PACKET_LENGTH];
         private int packet_length = 0;

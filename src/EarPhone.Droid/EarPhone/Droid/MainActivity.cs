@@ -91,11 +91,11 @@ namespace EarPhone.Droid
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             // Any other result, such as a cancelled request, sends nothing.
-            if (requestCode == 235 && resultCode == Result.Ok)
+            if (requestCode == Bluetooth.EnableBluetoothRequest && resultCode == Result.Ok)
             {
                 // Sent with sender type Activity; subscribers must use that same type to receive
                 // it.
-                Xamarin.Forms.MessagingCenter.Send<Activity>(this, "BluetoothEnabled");
+                Xamarin.Forms.MessagingCenter.Send<Activity>(this, Bluetooth.EnableBluetoothSuccess);
             }
         }
 
@@ -150,7 +150,7 @@ namespace EarPhone.Droid
                         case BluetoothAdapter.StateDisconnected:      //蓝牙已经关闭
                             // The sender type is inferred as IActivityUtil, so subscribers
                             // registered for MainActivity will not receive this.
-                            MessagingCenter.Send(activity, "BluetoothDisConnected");
+                            MessagingCenter.Send(activity, App.BluetoothDisConnected);
                             break;
                     }
 
@@ -163,7 +163,7 @@ namespace EarPhone.Droid
                     int state = intent.GetIntExtra(BluetoothAdapter.ExtraState, 0);
                     if (state == BluetoothAdapter.StateOff)    //蓝牙已经关闭
                     {
-                        MessagingCenter.Send(activity, "BluetoothDisConnected");
+                        MessagingCenter.Send(activity, App.BluetoothDisConnected);
                     }
                 }
             }
