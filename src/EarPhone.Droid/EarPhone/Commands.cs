@@ -249,7 +249,7 @@ namespace EarPhone
 					throw new Exception("spp prefix mismatch");
 
 				// The byte after the three-byte prefix is the payload length.
-				int payloadLength = (int)data[offset + 3];
+				int payloadLength = data[offset + 3];
 				offset += 4;
 				length -= 4;
 
@@ -277,7 +277,7 @@ namespace EarPhone
 
 			return new CommandParseResult
 			{
-				command = (int)data[offset + 1],
+				command = data[offset + 1],
 				offset = offset,
 				length = length,
 			};

@@ -25,8 +25,7 @@ namespace EarPhone
         /// </summary>
         public void SendCommand(int vendorId, int commandId, byte[] payload, int payloadLength)
         {
-            byte[] frame = new byte[0];
-            frame = Gaia.Frame(vendorId, commandId, payload, payloadLength);
+            byte[] frame = Gaia.Frame(vendorId, commandId, payload, payloadLength);
             if (frame == null)
             {
                 Console.WriteLine("sendCommand error:sending failed");
@@ -47,8 +46,7 @@ namespace EarPhone
 
         public void SendCommand(int vendorId, int commandId)
         {
-            byte[] frame = new byte[0];
-            frame = Gaia.Frame(vendorId, commandId);
+            byte[] frame = Gaia.Frame(vendorId, commandId);
             if (frame == null)
             {
                 Console.WriteLine("sendCommand error:sending failed");

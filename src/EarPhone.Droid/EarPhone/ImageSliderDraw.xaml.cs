@@ -94,11 +94,6 @@ namespace EarPhone
 						Net.Galvonix.UI.DensityUtils.dp2px(16) + EnvieSliderBitmap.Height),
 					paint);
 			}
-
-			// Maps the clamped range to 0..1, e.g. width 600 px with 24 dp = 72 px gives (300 -
-			// 72) / 456 = 0.5.
-			float progress = (curEnvirSliderPositionX - Net.Galvonix.UI.DensityUtils.dp2px(24)) / 
-			                 (width - Net.Galvonix.UI.DensityUtils.dp2px(48));
 		}
 
 		void OnTouchEffect(object sender, TouchActionEventArgs args)

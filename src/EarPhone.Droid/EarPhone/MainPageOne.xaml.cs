@@ -196,7 +196,7 @@ namespace EarPhone
             if (levelFrameSize == 0)
             {
                 // 计算一帧数据的长度（帧情绪变化波形曲线的速度，值越小变化越快）
-                levelFrameSize = (int)((float)levelUpdateInterval / LevelArrayLength * audioRecorder.SampleRate);
+                levelFrameSize = (int)(levelUpdateInterval / LevelArrayLength * audioRecorder.SampleRate);
             }
 
             int pos = 0;
@@ -246,7 +246,6 @@ namespace EarPhone
         /// <param name="args">Arguments.</param>
         protected void OnCanvasViewPaintAnc(object sender, SKPaintSurfaceEventArgs args)
         {
-            DateTime start = DateTime.Now;
             // 初始化画布相关对象
             canvasViewAnc = sender as SKCanvasView;
             SKImageInfo info = args.Info;
@@ -312,10 +311,6 @@ namespace EarPhone
                 float siny2 = (float)(height2 - min * Math.Cos((4 * i * Math.PI / 180)));
                 canvas.DrawLine(cosx, siny, cosy, siny2, liveLinePaint);
             }
-
-
-            DateTime middle = DateTime.Now;
-            TimeSpan time = middle - start;
         }
 
         protected void OnCanvasViewPaintAncCircle(object sender, SKPaintSurfaceEventArgs args)

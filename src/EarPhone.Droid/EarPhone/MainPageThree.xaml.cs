@@ -521,13 +521,11 @@ namespace EarPhone
                 if (curFocusBallIndex != k)
                 {
                     // update point draw shader
-                    var bitmap = resourceBitmapPoint;
-
                     ball.leftUpYBitmap = ball.BitmapPointY - ball.BitmapHight / 2f;
                     ball.rightDownXBitmap = ball.leftUpXBitmap + ball.BitmapWidth;
                     ball.rightDownYBitmap = ball.leftUpYBitmap + ball.BitmapHight;
 
-                    canvas.DrawBitmap(bitmap, new SKRect(ball.leftUpXBitmap, ball.leftUpYBitmap, ball.rightDownXBitmap, ball.rightDownYBitmap), paintLine);
+                    canvas.DrawBitmap(resourceBitmapPoint, new SKRect(ball.leftUpXBitmap, ball.leftUpYBitmap, ball.rightDownXBitmap, ball.rightDownYBitmap), paintLine);
                 }
                 else
                 {
@@ -570,7 +568,7 @@ namespace EarPhone
                     }
 
                     canvas.DrawCircle(ball.bigCircleX, ball.bigCircleY, ball.bigCircleRadius, paintCircle);
-                    canvas.DrawLine(ball.bigCircleX - (float)ball.bigCircleRadius - CustomStyleBall.controlLineLength, ball.bigCircleY, 
+                    canvas.DrawLine(ball.bigCircleX - ball.bigCircleRadius - CustomStyleBall.controlLineLength, ball.bigCircleY, 
                         ball.bigCircleX + ball.bigCircleRadius + CustomStyleBall.controlLineLength, ball.bigCircleY, paintLine);
 
                     float gapArrowDown = DensityUtils.dp2px(4);
@@ -591,7 +589,7 @@ namespace EarPhone
                     ball.rightSmallCircleY = ball.bigCircleY;
                     canvas.DrawCircle(ball.rightSmallCircleX, ball.rightSmallCircleY, CustomStyleBall.controlSmallCircleRadius, paintCircle);
 
-                    ball.leftSmallCircleX = ball.bigCircleX - (float)ball.bigCircleRadius - CustomStyleBall.controlLineLength - CustomStyleBall.controlSmallCircleRadius;
+                    ball.leftSmallCircleX = ball.bigCircleX - ball.bigCircleRadius - CustomStyleBall.controlLineLength - CustomStyleBall.controlSmallCircleRadius;
                     ball.leftSmallCircleY = ball.bigCircleY;
                     canvas.DrawCircle(ball.leftSmallCircleX, ball.bigCircleY, CustomStyleBall.controlSmallCircleRadius, paintCircle);
                 }
@@ -627,7 +625,7 @@ namespace EarPhone
             if (curFocusBallIndex != -1)
             {
                 curFocusBall = controlBallList[curFocusBallIndex];
-                boundary = CustomStyleBall.controlLineLength + CustomStyleBall.connectingLineLength + DensityUtils.dp2px(2); ;
+                boundary = CustomStyleBall.controlLineLength + CustomStyleBall.connectingLineLength + DensityUtils.dp2px(2);
             }
 
             switch (args.Type)
@@ -719,7 +717,7 @@ namespace EarPhone
                     break;
             }
 
-            mCustomModeCanvasFocusChange?.Invoke(this, curFocusBallIndex != -1 ? true : false);
+            mCustomModeCanvasFocusChange?.Invoke(this, curFocusBallIndex != -1);
 
             if (Math.Abs(touchPointX - lastTouchPointX) > 3)
             {
@@ -776,8 +774,8 @@ namespace EarPhone
                     // A larger circle gives a smaller ratio and therefore a lower Q. Minimum
                     // radius gives ratio 0, which means ratioQ 1 and the maximum Q.
                     var ratio = (curFocusBall.bigCircleRadius - CustomStyleBall.bigCircleMinRadius) / (CustomStyleBall.controlLineLength - CustomStyleBall.bigCircleMinRadius);
-                    curFocusBall.q = MainPageThree.minQ + (MainPageThree.maxQ - MainPageThree.minQ) * (1 - (float)ratio);
-                    curFocusBall.ratioQ = 1 - (float)ratio;
+                    curFocusBall.q = MainPageThree.minQ + (MainPageThree.maxQ - MainPageThree.minQ) * (1 - ratio);
+                    curFocusBall.ratioQ = 1 - ratio;
                 }
             }
 
@@ -789,7 +787,7 @@ namespace EarPhone
             node.freq = (int)(20 * Math.Pow(10, 3 * (curFocusBall.BitmapPointX / canvasWidthCustom)));
             // Inverse of the Q-to-ratio mapping. Ratio above 0.5 maps back to Q 1..8, otherwise to
             // 0.25..1. Ratio 0.536 returns to Q 1.5.
-            node.q = curFocusBall.ratioQ > 0.5 ? (1 + 7 * ((float)curFocusBall.ratioQ - 0.5f) / 0.5f) : (0.25f + 0.75f * ((float)curFocusBall.ratioQ / 0.5f));
+            node.q = curFocusBall.ratioQ > 0.5 ? (1 + 7 * (curFocusBall.ratioQ - 0.5f) / 0.5f) : (0.25f + 0.75f * (curFocusBall.ratioQ / 0.5f));
             // Inverse of the gain mapping, using the touch boundary. That boundary includes an
             // extra 2 dp beyond the one used when drawing, so a value read back is scaled slightly
             // differently from the one drawn.

@@ -678,10 +678,9 @@ namespace EarPhone
             {
                 if (file == null)
                 {
-                    System.IO.Stream stream = null;
                     string fileName = "EarPhone.Droid." + "qcc3008_upg_AW_83_V50.bin";
                     var assembly = typeof(UpdatePage83).GetTypeInfo().Assembly;
-                    stream = assembly.GetManifestResourceStream(fileName);
+                    System.IO.Stream stream = assembly.GetManifestResourceStream(fileName);
                     // GetManifestResourceStream returns null when the resource name does not
                     // match, so a wrong name fails here.
                     Console.WriteLine("===stream=" + stream.Length);

@@ -15,8 +15,6 @@ namespace EarPhone.Droid
     /// </summary>
     public class AudioPlayerService : IAudioPlayerService
     {
-        public AudioPlayerService context;
-
         private MediaPlayer _mediaPlayer;
         private AudioManager audioManager;
         private MyAudioFocusChangeListener myAudioFocusChangeListener;
@@ -25,11 +23,10 @@ namespace EarPhone.Droid
 
         public AudioPlayerService()
         {
-            context = this;
             // Reads Forms.Context, so instances must be created after Xamarin.Forms is
             // initialised.
             audioManager = (AudioManager)Forms.Context.GetSystemService(Context.AudioService);
-            myAudioFocusChangeListener = new MyAudioFocusChangeListener(context);
+            myAudioFocusChangeListener = new MyAudioFocusChangeListener(this);
         }
 
         public void Play(string pathToAudioFile)
@@ -123,7 +120,7 @@ namespace EarPhone.Droid
         {
             if (_mediaPlayer != null)
             {
-                _mediaPlayer?.Stop();
+                _mediaPlayer.Stop();
                 _mediaPlayer.Release();
                 audioManager.AbandonAudioFocus(myAudioFocusChangeListener);
                 // The next track builds a new player. Until then, the query methods report 0 or

@@ -403,9 +403,7 @@ namespace EarPhone.Droid
             SearchingStarted?.Invoke(this, EventArgs.Empty);
           
 
-            ICollection<BluetoothDevice> list;
-
-            list = mBluetoothAdapter.BondedDevices;
+            ICollection<BluetoothDevice> list = mBluetoothAdapter.BondedDevices;
 
             System.Console.WriteLine("list = " + list.Count);
 

@@ -26,12 +26,10 @@ namespace EarPhone.Droid
                 // visible.
                 Control.ProgressDrawable.SetColorFilter(Android.Graphics.Color.Transparent, PorterDuff.Mode.SrcIn);  //背景色
 
-                var myslider = e.NewElement as CustomAncSlider;
-
-                ((SeekBar)Control).SetThumb(this.Resources.GetDrawable(Resource.Mipmap.ic_button));
-                ((SeekBar)Control).ThumbOffset = 0;
-                ((SeekBar)Control).SetPadding(124, 16, 124, 16);
-                ((SeekBar)Control).SplitTrack = false;
+                Control.SetThumb(this.Resources.GetDrawable(Resource.Mipmap.ic_button));
+                Control.ThumbOffset = 0;
+                Control.SetPadding(124, 16, 124, 16);
+                Control.SplitTrack = false;
 
                 #region 触摸进度条回调
                 // Drag start and end are forwarded to the shared element as TouchDownEvent and

@@ -20,7 +20,7 @@ namespace EarPhone.Droid
                 // Unlike the ANC slider, the track here uses the mypro drawable. The thumb is the
                 // same ic_button image.
                 Control.ProgressDrawable = this.Resources.GetDrawable(Resource.Mipmap.mypro);
-                ((SeekBar)Control).SetThumb(this.Resources.GetDrawable(Resource.Mipmap.ic_button));
+                Control.SetThumb(this.Resources.GetDrawable(Resource.Mipmap.ic_button));
             }
         }
     }

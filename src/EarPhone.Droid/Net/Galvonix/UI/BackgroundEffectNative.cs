@@ -48,8 +48,7 @@ namespace Net.Galvonix.UI
             var radicalgradienteffect = (BackgorundEffect)Element.Effects.FirstOrDefault();
             if (radicalgradienteffect == null)
                 return;
-            var control = Control;
-            if (control == null)
+            if (Control == null)
                 return;
             // Only the native control's padding is changed here.
             Control.SetPadding(0, 0, 0, 0);
