@@ -87,7 +87,7 @@ namespace EarPhone
                 }
                 else
                 {
-                    if (e.Data != null&& e.Data.Length>0 &&e.Data[0] == 0xFF)
+                    if (e.Data != null&& e.Data.Length>0 &&e.Data[0] == Gaia.SOF)
                     {
                         DeviceUpdateDataReceived?.Invoke(sender, e.Data);
                     }

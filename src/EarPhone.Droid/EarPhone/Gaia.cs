@@ -25,7 +25,7 @@ namespace EarPhone
     public class Gaia
     {
         /* Start of frame */
-        public const byte SOF = (byte)0xFF;
+        public const byte SOF = 0xFF;
 
         /* Library version */
         public static readonly int LIBRARY_VERSION = 1000022;
@@ -155,7 +155,7 @@ namespace EarPhone
             int length = payload_length + OFFS_PAYLOAD + (check ? 1 : 0);
             byte[] bytes = new byte[length];
 
-            bytes[OFFS_SOF] = 0xFF;
+            bytes[OFFS_SOF] = SOF;
             bytes[OFFS_VERSION] = (byte)PROTOCOL_VERSION;
             bytes[OFFS_FLAGS] = flags;
             bytes[OFFS_PAYLOAD_LENGTH] = (byte)payload_length;

@@ -318,7 +318,7 @@ namespace EarPhone.Droid
 
                     // If we're scanning and just saw the start of a packet, store it as the first
                     // byte and build the rest from the next tick
-                    else if (buffer[i] == 0xFF)
+                    else if (buffer[i] == Gaia.SOF)
                     {
                         packet[0] = buffer[i];
                         packet_length = 1;
