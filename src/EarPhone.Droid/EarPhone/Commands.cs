@@ -182,13 +182,13 @@ namespace EarPhone
 
 		public static FirmwareVersionData ParseFirmwareVersionData(byte[] data, int offset)
 		{
-			FirmwareVersionData type;
-			type.headPhoneModel = CSLUtility.ToIntBE(data, offset, 2);
-			type.version = CSLUtility.ToIntBE(data, offset + 2, 2);
-			type.year = data[offset + 4];
-			type.month = data[offset + 5];
-			type.day = data[offset + 6];
-			return type;
+			FirmwareVersionData firmwareVersion;
+			firmwareVersion.headPhoneModel = CSLUtility.ToIntBE(data, offset, 2);
+			firmwareVersion.version = CSLUtility.ToIntBE(data, offset + 2, 2);
+			firmwareVersion.year = data[offset + 4];
+			firmwareVersion.month = data[offset + 5];
+			firmwareVersion.day = data[offset + 6];
+			return firmwareVersion;
 		}
 
 		public static SettingsData ParseSettingsData(byte[] data, int offset)

@@ -306,10 +306,10 @@ namespace EarPhone
 						int minlength = 6;
 						if (cpr.length >= minlength)
 						{
-							SettingsData tmp = CommandSerializer.ParseSettingsData(data, cpr.offset + 2);
-							this.device.Settings = tmp;
+							SettingsData settings = CommandSerializer.ParseSettingsData(data, cpr.offset + 2);
+							this.device.Settings = settings;
 							Console.WriteLine("updated settings: lightSensor={0}, touch={1}, autoShutdown={2}, alwaysOn={3}",
-								tmp.lightSensor, tmp.touch,tmp.autoShutdown, tmp.alwaysOn);
+								settings.lightSensor, settings.touch,settings.autoShutdown, settings.alwaysOn);
 						}
 					}
 					break;
@@ -324,9 +324,9 @@ namespace EarPhone
 						int minlength = 7;
 						if (cpr.length >= minlength)
 						{
-							FirmwareVersionData tmp = CommandSerializer.ParseFirmwareVersionData(data, cpr.offset + 2);
-							this.device.FirmwareVersion = tmp;
-							Console.WriteLine("updated firmwareVersion: " + tmp.ToString());
+							FirmwareVersionData firmwareVersion = CommandSerializer.ParseFirmwareVersionData(data, cpr.offset + 2);
+							this.device.FirmwareVersion = firmwareVersion;
+							Console.WriteLine("updated firmwareVersion: " + firmwareVersion.ToString());
 						}
 					}
 					break;

@@ -286,30 +286,30 @@ namespace EarPhone
             // 外圆和内圆之间，实线长度的随机参数
             var random = new Random();
 
-            var width2 = width / 2;
-            var height2 = height / 2;
+            var centerX = width / 2;
+            var centerY = height / 2;
 
             // 绘制90个辐射线
             for (int i = 0; i < LevelArrayLength; i++)
             {
-                int start2 = (int)min;
+                int start = (int)min;
                 // The outer radius grows as lineRate shrinks. At lineRate 1 it is max. At lineRate
                 // 0 it is min plus 20% of the gap, so the strongest mode gives the shortest lines.
                 int end = (int)(min + (max - min) * 0.2 + (max - min) * 0.8 * (lineRate)); // 外圆虚线 半径
 
                 // A level of 80 or more draws the full length to end. Smaller levels scale the
                 // line linearly. For example, 40 gives half the length.
-                float dottedEnd = Math.Min(end, start2 + (end - start2) * levels[i] / 80);
+                float dottedEnd = Math.Min(end, start + (end - start) * levels[i] / 80);
                 // 声音 通过levels波形数据 实时更改改变虚线的长度
                 // 声音 通过levels波形数据 实时更改改变虚线的颜色大小和淡
                 // 参考VU虚拟Google播放界面
 
-                float cosx = (float)(width2 + dottedEnd * Math.Sin((4 * i * Math.PI / 180)));
-                float siny = (float)(height2 - dottedEnd * Math.Cos((4 * i * Math.PI / 180)));
+                float outerX = (float)(centerX + dottedEnd * Math.Sin((4 * i * Math.PI / 180)));
+                float outerY = (float)(centerY - dottedEnd * Math.Cos((4 * i * Math.PI / 180)));
 
-                float cosy = (float)(width2 + min * Math.Sin((4 * i * Math.PI / 180)));
-                float siny2 = (float)(height2 - min * Math.Cos((4 * i * Math.PI / 180)));
-                canvas.DrawLine(cosx, siny, cosy, siny2, liveLinePaint);
+                float innerX = (float)(centerX + min * Math.Sin((4 * i * Math.PI / 180)));
+                float innerY = (float)(centerY - min * Math.Cos((4 * i * Math.PI / 180)));
+                canvas.DrawLine(outerX, outerY, innerX, innerY, liveLinePaint);
             }
         }
 
@@ -340,9 +340,9 @@ namespace EarPhone
             for (float i = 0; i < LevelArrayLength; i++)
             {
                 double angle = (4 * i * Math.PI / 180);// 此处为4度
-                float cosx2 = (float)(width / 2 + min * Math.Sin(angle));
-                float siny2 = (float)(height / 2 - min * Math.Cos(angle));
-                canvas.DrawCircle(cosx2, siny2, DensityUtils.dp2px(2), lightPaintCircle);
+                float dotX = (float)(width / 2 + min * Math.Sin(angle));
+                float dotY = (float)(height / 2 - min * Math.Cos(angle));
+                canvas.DrawCircle(dotX, dotY, DensityUtils.dp2px(2), lightPaintCircle);
             }
         }
 

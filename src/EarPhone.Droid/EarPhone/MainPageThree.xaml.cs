@@ -111,10 +111,10 @@ namespace EarPhone
             eqModeLayouts.Clear();
             for (int i = 0; i < App.device.EqModeList.Count; i++)
             {
-                var modeId = App.device.EqModeList[i];
+                var eqMode = App.device.EqModeList[i];
                 // Every mode name from the device must be a key in eqModes, otherwise the
                 // dictionary lookup throws KeyNotFoundException.
-                StateMode mode = eqModes[modeId.Name];
+                StateMode mode = eqModes[eqMode.Name];
                 var layout = new StateImageLayout
                 {
                     SelectedImagePath = mode.SelectedImagePath,
@@ -373,10 +373,10 @@ namespace EarPhone
 
                 if (needOffset)
                 {
-                    float bo = 2; //after test measure result
+                    float offsetGain = 2; //after test measure result
                     // Lifts the curve by 2 of the 12 dB half-range, which is canvasHight / 12
                     // pixels.
-                    float offset = canvasHight / 2.0f * (bo / 12.0f);
+                    float offset = canvasHight / 2.0f * (offsetGain / 12.0f);
                     newScaleY -= offset;
                 }
 
@@ -390,8 +390,8 @@ namespace EarPhone
         {
             // Gain ±12 dB spans the half height minus boundary. The boundary keeps room for the
             // focus controls. Gain 6 on a 400 px canvas with boundary 0 gives topY = 100.
-            float bik = canvasHight / 2 - (curNode.gain / 12.0f) * (canvasHight / 2.0f - boundary);
-            curBall.topY = (canvasHight / 2) - bik;
+            float ballY = canvasHight / 2 - (curNode.gain / 12.0f) * (canvasHight / 2.0f - boundary);
+            curBall.topY = (canvasHight / 2) - ballY;
 
             // Logarithmic frequency axis over three decades. 20 Hz sits at x = 0, 20 kHz at the
             // full width, and 1 kHz at log10(50) / 3 ≈ 0.57 of the width. A frequency of 0 or less
@@ -756,19 +756,19 @@ namespace EarPhone
                 {
                     // Four pixels of horizontal drag change the radius by one. The reference
                     // advances to each event's X, so every move adds only its own offset.
-                    var getQ = (curX - lastTouchPointX) / 4;
+                    var radiusChange = (curX - lastTouchPointX) / 4;
                     lastTouchPointX = curX;
 
                     if (curFocusBall.isCanExpandLeft)
                     {
                         // Dragging the left handle outward (towards lower x) widens the circle,
                         // the same as dragging the right handle to the right.
-                        getQ = 0 - getQ;
+                        radiusChange = 0 - radiusChange;
                     }
 
                     // The control circle radius is clamped between bigCircleMinRadius and
                     // controlLineLength.
-                    curFocusBall.bigCircleRadius = InRangeOf(curFocusBall.bigCircleRadius + getQ, CustomStyleBall.bigCircleMinRadius,
+                    curFocusBall.bigCircleRadius = InRangeOf(curFocusBall.bigCircleRadius + radiusChange, CustomStyleBall.bigCircleMinRadius,
                         CustomStyleBall.controlLineLength);
 
                     // A larger circle gives a smaller ratio and therefore a lower Q. Minimum

@@ -245,8 +245,8 @@ namespace EarPhone
                         {
                             // A drag over the full canvas height changes the level by 1. Dragging
                             // up (negative delta) raises it.
-                            var dx = (pointerLocation.Y - lastPointY) / canvasViewEnvir.Height;
-                            slider.Position -= (float)dx;
+                            var dy = (pointerLocation.Y - lastPointY) / canvasViewEnvir.Height;
+                            slider.Position -= (float)dy;
                         }
                         lastPointX = pointerLocation.X;
                         lastPointY = pointerLocation.Y;

@@ -36,12 +36,12 @@ namespace EarPhone.Droid
         {
             SetContentView(Resource.Layout.dialog_layout);
             Window dialogWindow = this.Window;
-            Activity t = context as Activity;
-            IWindowManager m = t.WindowManager;
-            Display d = m.DefaultDisplay;
-            WindowManagerLayoutParams p = dialogWindow.Attributes;
+            Activity activity = context as Activity;
+            IWindowManager windowManager = activity.WindowManager;
+            Display display = windowManager.DefaultDisplay;
+            WindowManagerLayoutParams layoutParams = dialogWindow.Attributes;
             // The dialog takes 80% of the display width, e.g. 1080 px gives 864.
-            p.Width = (int)(d.Width * 0.8);
+            layoutParams.Width = (int)(display.Width * 0.8);
 
             Button btnOK = FindViewById<Button>(Resource.Id.yesBtn);
             if (btnOK != null)
@@ -52,7 +52,7 @@ namespace EarPhone.Droid
                 btnOK.SetOnClickListener(onclickListener ?? new MyOnclickListener(OKBtnClickListener));
             }
             // Changed attributes take effect only when assigned back to the window.
-            dialogWindow.Attributes = p;
+            dialogWindow.Attributes = layoutParams;
             base.OnCreate(savedInstanceState);
         }
 

@@ -45,8 +45,8 @@ namespace Net.Galvonix.UI
         {
             // Only the first effect on the element is read. The explicit cast throws if that
             // effect is of another type.
-            var radicalgradienteffect = (BackgorundEffect)Element.Effects.FirstOrDefault();
-            if (radicalgradienteffect == null)
+            var backgroundEffect = (BackgorundEffect)Element.Effects.FirstOrDefault();
+            if (backgroundEffect == null)
                 return;
             if (Control == null)
                 return;
