@@ -41,7 +41,7 @@ namespace EarPhone
 
                 // The constructor also assigns IsZH when restoring, so each startup rewrites the
                 // same file.
-                File.WriteAllText(LanguageFlieName, isZH ? "中文" : "英文");
+                File.WriteAllText(LanguageFileName, isZH ? "中文" : "英文");
             }
         }
 
@@ -53,7 +53,7 @@ namespace EarPhone
         /// <summary>
         /// File in the Personal folder. If it exists, a language has already been chosen.
         /// </summary>
-        static string LanguageFlieName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "language.txt");
+        static string LanguageFileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "language.txt");
        
         //是否拖动画面返回桌面，Android back键返回桌面
         public static bool MoveToBackgroundOnHardwareBack { get; set; }
@@ -97,9 +97,9 @@ namespace EarPhone
 
             // A saved language goes straight to device selection. Otherwise the language page is
             // shown first.
-            if (File.Exists(LanguageFlieName))
+            if (File.Exists(LanguageFileName))
             {
-                var text = File.ReadAllText(LanguageFlieName);
+                var text = File.ReadAllText(LanguageFileName);
                 // Any file content other than the marker written for Chinese selects English.
                 IsZH = "中文".Equals(text);
 

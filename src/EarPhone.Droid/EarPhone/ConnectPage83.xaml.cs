@@ -22,7 +22,7 @@ namespace EarPhone
 
         private bool isPointSelectedState = false;
         private BluetoothConnectStatus curBluetoothConnectStatus;
-        private float curDegress;
+        private float curDegrees;
         private List<StateImageLayout> stateImages = new List<StateImageLayout>();
         private int count = -1;
 
@@ -41,19 +41,19 @@ namespace EarPhone
             {
                 // The indicator moves 3 degrees every 100 ms, which is one full circle every 12
                 // seconds.
-                this.curDegress += 3;
+                this.curDegrees += 3;
 
                 // Cancel Overflow 
-                if (this.curDegress >= 3600000)
+                if (this.curDegrees >= 3600000)
                 {
-                    this.curDegress = 0;
+                    this.curDegrees = 0;
                 }
 
                 this.indicatorImg.Rotation += 3;
                 // Moves the indicator along an ellipse inside imgLayout: sine gives the horizontal
                 // offset and cosine the vertical offset, starting at the top when the angle is 0.
-                this.indicatorImg.TranslationX = Math.Sin(this.curDegress * Math.PI / 180) * (this.imgLayout.Width - this.indicatorImg.Width) / 2;
-                this.indicatorImg.TranslationY = (this.imgLayout.Height - this.indicatorImg.Height) / 2 - Math.Cos(this.curDegress * Math.PI / 180) * this.imgLayout.Height / 2;
+                this.indicatorImg.TranslationX = Math.Sin(this.curDegrees * Math.PI / 180) * (this.imgLayout.Width - this.indicatorImg.Width) / 2;
+                this.indicatorImg.TranslationY = (this.imgLayout.Height - this.indicatorImg.Height) / 2 - Math.Cos(this.curDegrees * Math.PI / 180) * this.imgLayout.Height / 2;
 
                 return !this.isClosed;
             });
@@ -110,7 +110,7 @@ namespace EarPhone
             PermissionManager.PermissionGranted += this.OnPermissionGranted;
             PermissionManager.PermissionRejected += this.OnPermissionRejected;
 
-            this.curDegress = 0;
+            this.curDegrees = 0;
 
             // The search starts once, one second after the page appears; returning false stops the
             // timer from repeating.

@@ -14,7 +14,7 @@ namespace EarPhone
 		public EqType Type { get; private set; }
 		public List<Node> listNodes = new List<Node>();
 		public float[] TestResults = new float[5];
-		public bool HasRefershTestResults = false;
+		public bool HasRefreshTestResults = false;
 
 		public EqMode(int id, string name, EqType eqType)
 		{

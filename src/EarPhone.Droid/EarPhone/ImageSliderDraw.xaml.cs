@@ -10,7 +10,7 @@ namespace EarPhone
 	{
 		SKCanvasView canvasViewEnvirSlider;
 		float curEnvirSliderPositionX;
-		SKBitmap EnvieSliderBitmap;
+		SKBitmap EnvirSliderBitmap;
 		private int time;
 
 		public event EventHandler<bool> ScrollStatusChanged;
@@ -45,7 +45,7 @@ namespace EarPhone
 		/// </summary>
 		async void LoadBitmaps()
 		{
-			EnvieSliderBitmap = await Net.Galvonix.UI.ImageUtils.BitmapFromNativeFile("main_anc_btn_slider.png");
+			EnvirSliderBitmap = await Net.Galvonix.UI.ImageUtils.BitmapFromNativeFile("main_anc_btn_slider.png");
 		}
 
 		void OnPaint(object sender, SKPaintSurfaceEventArgs args)
@@ -83,15 +83,15 @@ namespace EarPhone
 				curEnvirSliderPositionX = width - Net.Galvonix.UI.DensityUtils.dp2px(24);
 			}
 
-			if (EnvieSliderBitmap != null)
+			if (EnvirSliderBitmap != null)
 			{
 				canvas.DrawBitmap(
-					EnvieSliderBitmap,
+					EnvirSliderBitmap,
 					new SKRect(
-						curEnvirSliderPositionX - EnvieSliderBitmap.Width / 2,
+						curEnvirSliderPositionX - EnvirSliderBitmap.Width / 2,
 						Net.Galvonix.UI.DensityUtils.dp2px(16),
-						curEnvirSliderPositionX + EnvieSliderBitmap.Width / 2,
-						Net.Galvonix.UI.DensityUtils.dp2px(16) + EnvieSliderBitmap.Height),
+						curEnvirSliderPositionX + EnvirSliderBitmap.Width / 2,
+						Net.Galvonix.UI.DensityUtils.dp2px(16) + EnvirSliderBitmap.Height),
 					paint);
 			}
 		}

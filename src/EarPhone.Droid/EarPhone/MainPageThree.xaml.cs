@@ -21,7 +21,7 @@ namespace EarPhone
         public static float minQ = 0.066f;
         public static float maxQ = 2.2f;
         public static float zoomRateQ = 3.6363635f;
-        public static float defaltQ = 1.5f;
+        public static float defaultQ = 1.5f;
 
         /// <summary>
         /// Valid values are -1 or an index from 0 to 4 into controlBallList.
@@ -34,7 +34,7 @@ namespace EarPhone
         /// radius and controlLineLength, plus the minimum radius. Reset and first focus use it
         /// whenever a ball has no radius yet.
         /// </summary>
-        public float defaltBigCircleRadius = (0.5f - (MainPageThree.defaltQ - 1) / 7 * 0.5f) * (CustomStyleBall.controlLineLength - CustomStyleBall.bigCircleMinRadius) + CustomStyleBall.bigCircleMinRadius;
+        public float defaultBigCircleRadius = (0.5f - (MainPageThree.defaultQ - 1) / 7 * 0.5f) * (CustomStyleBall.controlLineLength - CustomStyleBall.bigCircleMinRadius) + CustomStyleBall.bigCircleMinRadius;
 
         public event EventHandler<bool> CustomModeCanvasFocusChange
         {
@@ -56,7 +56,7 @@ namespace EarPhone
         private float lastTouchPointX = 0;
 
         private int canvasWidthCustom = 0;
-        private int canvasHightCustom = 0;
+        private int canvasHeightCustom = 0;
 
         private List<CustomStyleBall> controlBallList = new List<CustomStyleBall>();
 
@@ -154,7 +154,7 @@ namespace EarPhone
                 Node node = App.device.CurEqMode.listNodes[i];
                 node.gain = 0;
                 // The default Q, which the radius assigned below matches.
-                node.q = defaltQ;
+                node.q = defaultQ;
 
                 // Maps device Q onto a 0..1 ratio in two linear pieces. Q 0.25..1 maps to 0..0.5
                 // and Q 1..8 maps to 0.5..1. For example, Q 1.5 gives 0.5 / 7 * 0.5 + 0.5 ≈ 0.536.
@@ -164,7 +164,7 @@ namespace EarPhone
                 // 1.21. It must stay below minQ + maxQ, or the curve width in CalcCurvePath
                 // becomes zero.
                 ball.q = MainPageThree.minQ + (MainPageThree.maxQ - MainPageThree.minQ) * ball.ratioQ;
-                ball.bigCircleRadius = defaltBigCircleRadius;
+                ball.bigCircleRadius = defaultBigCircleRadius;
             }
 
             curFocusBallIndex = -1;
@@ -295,7 +295,7 @@ namespace EarPhone
 
                 // Balls are rebuilt when new test results arrive or after a mode switch. The flag
                 // is cleared after the loop so later paints reuse the cached positions.
-                if (curMode.HasRefershTestResults || !ball.isInited)
+                if (curMode.HasRefreshTestResults || !ball.isInited)
                 {
                     Node node = App.device.EqModeList[App.device.CurEqIndex].listNodes[i];
                     InitControlBall(ball, node, surfaceWidth, surfaceHeight);
@@ -308,10 +308,10 @@ namespace EarPhone
             }
             
             // Cleared only after all nodes have been rebuilt from the new results.
-            curMode.HasRefershTestResults = false;
+            curMode.HasRefreshTestResults = false;
         }
 
-        void drawBg(SKCanvas canvas, int canvasWidth, int canvasHight)
+        void drawBg(SKCanvas canvas, int canvasWidth, int canvasHeight)
         {
             SKPaint paintLine = new SKPaint()
             {
@@ -328,7 +328,7 @@ namespace EarPhone
             for (int i = 1; i < 6; i++)
             {
                 //draw vertical line
-                canvas.DrawLine(canvasWidth / 6.0f * i, 0, canvasWidth / 6.0f * i, canvasHight, paintLine);
+                canvas.DrawLine(canvasWidth / 6.0f * i, 0, canvasWidth / 6.0f * i, canvasHeight, paintLine);
             }
 
             SKPaint paintCurve = new SKPaint()
@@ -340,15 +340,15 @@ namespace EarPhone
                 StrokeCap = SKStrokeCap.Round
             };
             SKPath pathCurve = new SKPath();
-            pathCurve.MoveTo(0, canvasHight / 2);
-            pathCurve.LineTo(canvasWidth, canvasHight / 2);
+            pathCurve.MoveTo(0, canvasHeight / 2);
+            pathCurve.LineTo(canvasWidth, canvasHeight / 2);
             canvas.DrawPath(pathCurve, paintCurve);
         }
 
-        private void CalcCurvePath(SKPath pathCurve, int canvasWidth, int canvasHight, CustomStyleBall curControlBall, bool needOffset = false)
+        private void CalcCurvePath(SKPath pathCurve, int canvasWidth, int canvasHeight, CustomStyleBall curControlBall, bool needOffset = false)
         {
             pathCurve.Reset();
-            pathCurve.MoveTo(0, canvasHight / 2);
+            pathCurve.MoveTo(0, canvasHeight / 2);
 
             for (float x = 0; x < canvasWidth; x++)
             {
@@ -360,7 +360,7 @@ namespace EarPhone
                 double pathY = Math.Exp(-Math.Pow(zoomX - (double)curControlBall.translationX / 100, 2) / (2 * Math.Pow(MainPageThree.minQ + MainPageThree.maxQ - curControlBall.q, 2)));
 
                 float newFixedPointX = x;
-                float newScaleY = canvasHight / 2 - (float)(curControlBall.topY * pathY);
+                float newScaleY = canvasHeight / 2 - (float)(curControlBall.topY * pathY);
 
                 //record focus ball reference to X,topY
                 if (x >= curControlBall.translationX && x < curControlBall.translationX + 1)
@@ -374,24 +374,24 @@ namespace EarPhone
                 if (needOffset)
                 {
                     float offsetGain = 2; //after test measure result
-                    // Lifts the curve by 2 of the 12 dB half-range, which is canvasHight / 12
+                    // Lifts the curve by 2 of the 12 dB half-range, which is canvasHeight / 12
                     // pixels.
-                    float offset = canvasHight / 2.0f * (offsetGain / 12.0f);
+                    float offset = canvasHeight / 2.0f * (offsetGain / 12.0f);
                     newScaleY -= offset;
                 }
 
                 pathCurve.LineTo(newFixedPointX, newScaleY);
             }
 
-            pathCurve.LineTo(canvasWidth, canvasHight / 2);
+            pathCurve.LineTo(canvasWidth, canvasHeight / 2);
         }
 
-        private void InitControlBall(CustomStyleBall curBall, Node curNode, int canvasWidth, int canvasHight, float boundary = 0)
+        private void InitControlBall(CustomStyleBall curBall, Node curNode, int canvasWidth, int canvasHeight, float boundary = 0)
         {
             // Gain ±12 dB spans the half height minus boundary. The boundary keeps room for the
             // focus controls. Gain 6 on a 400 px canvas with boundary 0 gives topY = 100.
-            float ballY = canvasHight / 2 - (curNode.gain / 12.0f) * (canvasHight / 2.0f - boundary);
-            curBall.topY = (canvasHight / 2) - ballY;
+            float ballY = canvasHeight / 2 - (curNode.gain / 12.0f) * (canvasHeight / 2.0f - boundary);
+            curBall.topY = (canvasHeight / 2) - ballY;
 
             // Logarithmic frequency axis over three decades. 20 Hz sits at x = 0, 20 kHz at the
             // full width, and 1 kHz at log10(50) / 3 ≈ 0.57 of the width. A frequency of 0 or less
@@ -421,7 +421,7 @@ namespace EarPhone
             SKCanvas canvas = surface.Canvas;
 
             int canvasWidth = info.Width;
-            int canvasHight = info.Height;
+            int canvasHeight = info.Height;
 
             // A canvas that has not been laid out yet is skipped, so the stored sizes are not set
             // from it.
@@ -438,11 +438,11 @@ namespace EarPhone
 
             // Stored for touchMove, which converts touch positions to values outside the paint
             // callback.
-            canvasHightCustom = canvasHight;
+            canvasHeightCustom = canvasHeight;
             canvasWidthCustom = canvasWidth;
             canvas.Clear();
 
-            drawBg(canvas, canvasWidth, canvasHight);
+            drawBg(canvas, canvasWidth, canvasHeight);
 
             //draw curve path
             SKPaint paintCurve = new SKPaint()
@@ -495,10 +495,10 @@ namespace EarPhone
                 if (!ball.isInited)
                 {
                     Node node = curMode.listNodes[k];
-                    InitControlBall(ball, node, canvasWidth, canvasHight, boundary);
+                    InitControlBall(ball, node, canvasWidth, canvasHeight, boundary);
                 }
 
-                CalcCurvePath(pathCurve, canvasWidth, canvasHight, ball, false);
+                CalcCurvePath(pathCurve, canvasWidth, canvasHeight, ball, false);
 
                 canvas.DrawPath(pathCurve, paintCurve);
 
@@ -514,16 +514,16 @@ namespace EarPhone
 
                 // Size is recorded before hit testing and X clamping use it.
                 ball.BitmapWidth = resourceBitmapPoint.Width;
-                ball.BitmapHight = resourceBitmapPoint.Height;
+                ball.BitmapHeight = resourceBitmapPoint.Height;
 
                 ball.leftUpXBitmap = ball.BitmapPointX - resourceBitmapPoint.Width / 2f;
 
                 if (curFocusBallIndex != k)
                 {
                     // update point draw shader
-                    ball.leftUpYBitmap = ball.BitmapPointY - ball.BitmapHight / 2f;
+                    ball.leftUpYBitmap = ball.BitmapPointY - ball.BitmapHeight / 2f;
                     ball.rightDownXBitmap = ball.leftUpXBitmap + ball.BitmapWidth;
-                    ball.rightDownYBitmap = ball.leftUpYBitmap + ball.BitmapHight;
+                    ball.rightDownYBitmap = ball.leftUpYBitmap + ball.BitmapHeight;
 
                     canvas.DrawBitmap(resourceBitmapPoint, new SKRect(ball.leftUpXBitmap, ball.leftUpYBitmap, ball.rightDownXBitmap, ball.rightDownYBitmap), paintLine);
                 }
@@ -532,7 +532,7 @@ namespace EarPhone
                     ball.bigCircleX = ball.BitmapPointX;
                     if (ball.bigCircleRadius <= 0)
                     {
-                        ball.bigCircleRadius = defaltBigCircleRadius;
+                        ball.bigCircleRadius = defaultBigCircleRadius;
                     }
 
                     paintLine = new SKPaint()
@@ -556,7 +556,7 @@ namespace EarPhone
 
                     // Controls open on the side away from the centre line: above for a boost,
                     // below for a cut.
-                    if (ball.BitmapPointY < canvasHight / 2)
+                    if (ball.BitmapPointY < canvasHeight / 2)
                     {
                         ball.bigCircleY = ball.BitmapPointY - CustomStyleBall.connectingLineLength - ball.bigCircleRadius;
                         canvas.DrawLine(ball.BitmapPointX, ball.BitmapPointY, ball.bigCircleX, ball.BitmapPointY - CustomStyleBall.connectingLineLength, paintCircle);
@@ -733,11 +733,11 @@ namespace EarPhone
                 // is reset below. A drag therefore follows the finger even after clamping has
                 // stopped the ball.
                 float wantY = lastPressBallTopY - (curY - lastPressY);
-                float wantY2 = canvasHightCustom / 2 - wantY;
+                float wantY2 = canvasHeightCustom / 2 - wantY;
                 // Keeps the centre between boundary and height minus boundary, so the control
                 // circle and handles stay on the canvas.
-                float boundedY = InRangeOf(wantY2, boundary, canvasHightCustom - boundary);
-                curFocusBall.topY = canvasHightCustom / 2 - boundedY;
+                float boundedY = InRangeOf(wantY2, boundary, canvasHeightCustom - boundary);
+                curFocusBall.topY = canvasHeightCustom / 2 - boundedY;
 
                 // Keeps the centre at least one marker width from each edge.
                 float boundedX = InRangeOf(lastPressBallTopX - (lastPressX - curX), curFocusBall.BitmapWidth, canvasWidthCustom - curFocusBall.BitmapWidth);
@@ -791,7 +791,7 @@ namespace EarPhone
             // Inverse of the gain mapping, using the touch boundary. That boundary includes an
             // extra 2 dp beyond the one used when drawing, so a value read back is scaled slightly
             // differently from the one drawn.
-            node.gain = (canvasHightCustom / 2 - curFocusBall.BitmapPointY) / ((float)canvasHightCustom / 2 - boundary) * 12;
+            node.gain = (canvasHeightCustom / 2 - curFocusBall.BitmapPointY) / ((float)canvasHeightCustom / 2 - boundary) * 12;
 
             showValueText(node);
         }

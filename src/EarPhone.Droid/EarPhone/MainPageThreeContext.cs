@@ -40,7 +40,7 @@ namespace EarPhone
         public float rightDownXBitmap;
         public float rightDownYBitmap;
         public float BitmapWidth;                       //小球的宽（竖径）
-        public float BitmapHight;                       //小球的高（横径）
+        public float BitmapHeight;                       //小球的高（横径）
         public float startMaxY;							//滑动小球起始Y最高点参照坐标
         public float translationX; //当前球的位移系数，表达小球左右位置
         public bool isCanExpandRight; //判断是否可以右移

@@ -200,7 +200,7 @@ namespace EarPhone
             var last = bitmapList[bitmapList.Count - 1];
             // The ring at index i is raised by dp2px(i) above the one below it. The whole stack,
             // the last bitmap's height plus that offset, is centred vertically.
-            var vertialCenterOffset = (height - (last.Height + DensityUtils.dp2px(bitmapList.Count - 1))) / 2f;
+            var verticalCenterOffset = (height - (last.Height + DensityUtils.dp2px(bitmapList.Count - 1))) / 2f;
             for (int i = 0; i < bitmapList.Count; i++)
             {
                 if (myList[i])
@@ -209,8 +209,8 @@ namespace EarPhone
                     // Each ring is centred horizontally, with its bottom edge raised by its index
                     // offset.
                     SKRect xRect = new SKRect((width - current.Width) / 2,
-                                              height - current.Height - DensityUtils.dp2px(i) - vertialCenterOffset,
-                                              (width + current.Width) / 2, height - DensityUtils.dp2px(i) - vertialCenterOffset);
+                                              height - current.Height - DensityUtils.dp2px(i) - verticalCenterOffset,
+                                              (width + current.Width) / 2, height - DensityUtils.dp2px(i) - verticalCenterOffset);
                     canvas.DrawBitmap(current, xRect, paint);
                 }
             }

@@ -74,7 +74,7 @@ namespace EarPhone
             // with 0 gain.
             for (int i = 0; i < MAX_EQ_NODE_COUNT; i++)
             {
-                custom.listNodes.Add(new Node(i + 1, freqList[i], 0f, MainPageThree.defaltQ));
+                custom.listNodes.Add(new Node(i + 1, freqList[i], 0f, MainPageThree.defaultQ));
             }
 
             EqModeList.Add(custom);
@@ -109,7 +109,7 @@ namespace EarPhone
         {
             node.freq = freqList[index];
             node.gain = 0f;
-            // Reset uses q 1 while a new custom curve starts with MainPageThree.defaltQ, so the
+            // Reset uses q 1 while a new custom curve starts with MainPageThree.defaultQ, so the
             // two can differ.
             node.q = 1f;
         }
