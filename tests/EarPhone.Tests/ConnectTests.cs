@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EarPhone.Tests
 {
-    /// <summary>Jobs 4, 5 and 11's dropped link, on the stand-in phone with the headset stand-in.</summary>
+    /// <summary>Connecting both models, and model 83's dropped link, on the stand-in phone with the headset stand-in.</summary>
     public class ConnectTests
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace EarPhone.Tests
 {
-    /// <summary>Jobs 11 and 12: model 83's main page and its firmware update against the headset.</summary>
+    /// <summary>Model 83's main page and its firmware update against the headset.</summary>
     public class Model83Tests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace EarPhone.Tests
 {
-    /// <summary>Jobs 6 to 10: model 85's main pages and settings against the headset.</summary>
+    /// <summary>Model 85's main pages and settings against the headset.</summary>
     public class Model85Tests
     {
         /// <summary>A second of a loud 440 Hz tone.</summary>

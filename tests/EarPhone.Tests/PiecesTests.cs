@@ -16,7 +16,7 @@ using Xunit;
 
 namespace EarPhone.Tests
 {
-    /// <summary>Jobs 14 to 18: the pieces no page shows, run in this process on the stand-in phone's main thread.</summary>
+    /// <summary>The pieces no page shows, run in this process on the stand-in phone's main thread.</summary>
     public class PiecesTests
     {
         static readonly Android.App.Activity activity = Start();

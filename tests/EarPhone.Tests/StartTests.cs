@@ -3,7 +3,7 @@ using Xunit;
 
 namespace EarPhone.Tests
 {
-    /// <summary>Jobs 1, 2, 3 and 13 on the stand-in phone, driven through its screen.</summary>
+    /// <summary>Start, language and agreement, the device page and the back key on the stand-in phone, driven through its screen.</summary>
     public class StartTests
     {
         [Fact]
