@@ -194,11 +194,11 @@ namespace EarPhone
 		public static SettingsData ParseSettingsData(byte[] data, int offset)
 		{
 			SettingsData settingsData;
-			settingsData.lightSensor = data[offset++] == 1 ? true : false;
-			settingsData.touch = data[offset++] == 1 ? true : false;
-			settingsData.autoShutdown = data[offset++] == 1 ? true : false;
+			settingsData.lightSensor = data[offset++] == 1;
+			settingsData.touch = data[offset++] == 1;
+			settingsData.autoShutdown = data[offset++] == 1;
 			// Each flag is true only when its byte is exactly 1.
-			settingsData.alwaysOn = data[offset] == 1 ? true : false;
+			settingsData.alwaysOn = data[offset] == 1;
 			return settingsData;
 		}
 

@@ -166,7 +166,7 @@ namespace EarPhone
             {
                 SKBitmap bitmapInfo = await ImageUtils.BitmapFromNativeFile(imagePathList[i]);
                 bitmapList.Add(bitmapInfo);
-            };
+            }
             canvasView.InvalidateSurface();
         }
 
